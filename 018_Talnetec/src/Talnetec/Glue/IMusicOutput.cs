@@ -1,0 +1,26 @@
+using System;
+using IronPython;
+
+namespace Talnetec.Glue {
+	/// <summary>
+	/// Callback through which the output asks for samples; it fills the given buffer.
+	/// </summary>
+	public delegate void PullAudio(short[] buffer);
+
+	public interface IMusicOutput : IDisposable {
+        int Volume {get;set;}
+        bool Pause {get;set;}
+		PullAudio PullAudio {
+			get;
+			set;
+		}
+		int Channels {
+			get;
+			set;
+		}
+	}
+
+	interface IOutput<T> {
+		T GetData(T unused);
+	}
+}
