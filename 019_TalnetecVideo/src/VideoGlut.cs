@@ -27,12 +27,15 @@ namespace Talnetec.Video
             // glutCreateWindow.
             Glut.glutInit();
 
+            Glut.glutInitWindowSize(Width, Height);
             // Callbacks attach to the current window, so they are registered after it is created.
             Glut.glutCreateWindow("untitled");
 
             // setup the events function
             Glut.glutReshapeFunc(resize);
             Glut.glutKeyboardFunc(SampleKeyboard);
+            // FreeGLUT requires a display callback per window; drawing happens in Display instead.
+            Glut.glutDisplayFunc(DisplayDummy);
             base.Init();
         }
 
@@ -40,8 +43,13 @@ namespace Talnetec.Video
         {
             // Only character keys arrive here; GLUT reports arrow and function keys through a
             // separate callback.
-            KeyBoard.KeyPressed((char)cChar);
+            // GLUT's modifier bits (shift 1, ctrl 2, alt 4) are KeyModifiers' bits.
+            KeyBoard.KeyPressed((char)cChar, cChar, (KeyBoard.KeyModifiers)Glut.glutGetModifiers());
             Console.WriteLine("SampleKeyboard(): " + cChar + "," + nMouseX + "," + nMouseY);
+        }
+
+        void DisplayDummy()
+        {
         }
 
         protected override void setTitle(string title)

@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using Tao.OpenGl;
 using System;
 using System.IO;
-namespace Talnetec.Main
+namespace Talnetec.Glue
 {
 public sealed class EffectManager
 {
 	public List<Talnetec.Glue.Effect> Effects;
 	private DateTime prevTime = System.DateTime.Now;
 	private Dictionary<String, Type> effect_types;
-	private Talnetec.Glue.Logging.Console console;
+	private Talnetec.Glue.Log.Logger console;
 	private long frameCounter = 0;
 	private int fps;	
 	private bool useFBO = true;
 	public EffectManager()
 	{
-		console = new Talnetec.Glue.Logging.Console("effectmanager");
+		console = new Talnetec.Glue.Log.Logger("effectmanager");
 	 	Effects = new List<Talnetec.Glue.Effect>();
 		effect_types = new Dictionary<String, Type>();
 	}

@@ -71,7 +71,7 @@ namespace Talnetec.Main {
 		}
 		private static void die(object sender, KeyBoard.KeyEventArgs e) {
 			switch (e.Key) {
-			case 27:
+			case (char)27:
 				// Escape is handled only while loading; this handler is removed once the music
 				// starts.
 				System.Environment.Exit (666);

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection;
 using csogg;
-namespace Talnetec.Main
+namespace Talnetec.Glue
 {
 public class Music
 {
@@ -11,6 +11,7 @@ public class Music
 	private Synchronizer synchronizer;
 	private Talnetec.Glue.IMusicOutput output;
 	private OggStream input;
+	public static Talnetec.Glue.IMusicInput Input;
 	
 	/**
 	**	FFT stuff follows.
@@ -57,6 +58,7 @@ public class Music
 		this.b = new float[1024];
 
 		input = new OggStream();
+		Input = input;
 		
 		try {
 			output = GetMusicOutput("music/output/directsound.dll");
@@ -122,7 +124,7 @@ public class Music
 	
 	public void Seek(float seconds) {
 		
-		input.Position = seconds;
+		input.Position += seconds;
 		if (input.Position < 0) {
 			input.Position = 0;
 		}

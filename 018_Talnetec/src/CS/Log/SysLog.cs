@@ -19,7 +19,7 @@ namespace CS.Log
 		/// name.
 		/// </summary>
 		string machine = System.Net.Dns.GetHostName() + " ";
-		string SysLogReceiver = "203.0.113.10";
+		public string SysLogReceiver = "203.0.113.10";
 		Facility facilitiyId=Facility.Local0;
 
         public SysLog()

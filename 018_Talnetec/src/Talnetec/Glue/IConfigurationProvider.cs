@@ -1,4 +1,3 @@
-using IronPython;
 
 namespace Talnetec.Glue {
 	/// <summary>

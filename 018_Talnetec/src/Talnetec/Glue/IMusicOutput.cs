@@ -1,5 +1,4 @@
 using System;
-using IronPython;
 
 namespace Talnetec.Glue {
 	/// <summary>

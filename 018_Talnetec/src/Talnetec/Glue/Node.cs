@@ -1,6 +1,5 @@
 using System;
 
-using Talnetec.Glue.Effects;
 using Talnetec.Glue.Widgets;
 
 namespace Talnetec.Glue

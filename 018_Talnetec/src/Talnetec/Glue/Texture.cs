@@ -143,7 +143,7 @@ namespace Talnetec.Glue {
             // Only a texture with a generated name is deleted, and Active is then cleared, so a
             // second call deletes nothing.
             if(Active) {
-                if(Gl.glIsTexture(Id) == 0) {
+                if(!Gl.glIsTexture(Id)) {
                     throw new Error("id " + Id + " is not a texture");
                 }
                 Gl.glDeleteTextures(1,id);
@@ -306,7 +306,7 @@ namespace Talnetec.Glue {
                 switch(status) {
                     case Gl.GL_FRAMEBUFFER_COMPLETE_EXT:
                         break;
-                    case Gl.GL_FRAMEBUFFER_INCOMPLETE_UNSUPPORTED_EXT:
+                    case Gl.GL_FRAMEBUFFER_UNSUPPORTED_EXT:
                         console.Error("FBO init: [" + Name + "]: Format not supported.");
                         break;
                     default:

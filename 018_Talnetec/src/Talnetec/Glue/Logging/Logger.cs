@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace Talnetec.Glue.Logging
+namespace Talnetec.Glue.Log
 {
 	public class WroteEventArgs
 	{
@@ -13,22 +13,22 @@ namespace Talnetec.Glue.Logging
 	}
 
 
-public sealed class Console
+public sealed class Logger
 {
 	static int Count;
 	string name;
 	static WroteEventHandler generalWroteHandlers;
 
-	public Console()
+	public Logger()
 	{
 		Count++;
 		name = "console #"+Count;
 	}
-	public Console(string name)
+	public Logger(string name)
 	{
 		this.name=name;
 	}
-	~Console()
+	~Logger()
 	{
 		Count--;
 	}
@@ -78,9 +78,17 @@ remove
 		return System.IO.Path.GetFileName(fname)	+":"+method	+":"+ linenumber	+":" +	s;
 
 	}
+	public static Logger GetLogger(string name)
+	{
+		return new Logger(name);
+	}
 	public void WriteLine(string s)
 	{
 		wrote (prefix(s));
+	}
+	public void WriteLine(string format, params object[] args)
+	{
+		wrote (prefix(string.Format(format, args)));
 	}
 	public void Warning(string s)
 	{

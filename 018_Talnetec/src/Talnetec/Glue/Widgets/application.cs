@@ -46,9 +46,9 @@ namespace Talnetec.Glue.Widgets
 
 		private void handleMouseButton( object sender, Mouse.MouseButtonEventArgs mba ) {
 			switch ( mba.Button ) {
-				case Mouse.MouseButtons.ButtonLeft: mouseButtonState.Button1Down = !mba.Up; break;
-				case Mouse.MouseButtons.ButtonRight: mouseButtonState.Button2Down = !mba.Up; break;
-				case Mouse.MouseButtons.ButtonMiddle: mouseButtonState.Button3Down = !mba.Up; break;
+				case Mouse.MouseButtons.Left: mouseButtonState.Button1Down = !mba.Up; break;
+				case Mouse.MouseButtons.Right: mouseButtonState.Button2Down = !mba.Up; break;
+				case Mouse.MouseButtons.Middle: mouseButtonState.Button3Down = !mba.Up; break;
 				case Mouse.MouseButtons.WheelUp: mouseButtonState.Button4Down = !mba.Up; break;
 				case Mouse.MouseButtons.WheelDown: mouseButtonState.Button5Down = !mba.Up; break;
 			}

@@ -6,7 +6,7 @@ using System.Collections;
 namespace Talnetec.Glue
 {
 	
-	public sealed class ParserOld
+	public sealed class Parser
 	{
 		public static Hashtable EventChannels	= new Hashtable();
 		public static Hashtable FftBar = new Hashtable();
@@ -44,11 +44,11 @@ namespace Talnetec.Glue
 		private MethodBuilder met_setSample;
 		private MethodBuilder met_setFftBar;
 		
-		public ParserOld()
+		public Parser()
 		{
 		}
 		
-		public ParserOld(string value) : this()
+		public Parser(string value) : this()
 		{
 			Parse(value);
 		}
@@ -295,7 +295,7 @@ namespace Talnetec.Glue
 					break;
 				}
 
-				myIL.Emit( OpCodes.Ldelem_R8 );
+				myIL.Emit( OpCodes.Ldelem_R4 );
 				match( look );
 			}
 			else if( look == 'c' )
@@ -366,7 +366,7 @@ namespace Talnetec.Glue
 			myTypeBuilder = myModuleBuilder.DefineType( typeName, TypeAttributes.Public );
 			
 			/* variables */
-			field_vars   = myTypeBuilder.DefineField( "variables", typeof(Hashtable), FieldAttributes.Private );
+			field_vars   = myTypeBuilder.DefineField( "variables", typeof(float[]), FieldAttributes.Private );
 			field_sample = myTypeBuilder.DefineField( "sample", typeof(Hashtable), FieldAttributes.Public );
 			field_FftBar = myTypeBuilder.DefineField( "fftbar", typeof(Hashtable), FieldAttributes.Public );
 
@@ -387,7 +387,7 @@ namespace Talnetec.Glue
 			il_setVar.Emit( OpCodes.Ldfld, field_vars );
 			il_setVar.Emit( OpCodes.Ldarg_1);
 			il_setVar.Emit( OpCodes.Ldarg_2);
-			il_setVar.Emit( OpCodes.Stelem_R8 );
+			il_setVar.Emit( OpCodes.Stelem_R4 );
 			il_setVar.Emit( OpCodes.Ret);
 
 			met_setSample = myTypeBuilder.DefineMethod( "setSample", MethodAttributes.Public, typeof(void), new Type[]{ typeof(Hashtable) } );

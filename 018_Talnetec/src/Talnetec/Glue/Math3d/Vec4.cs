@@ -2,7 +2,7 @@ using System;
 using Tao.OpenGl;
 using Talnetec.Glue.Math3d;
 
-namespace Talnetec.Effects
+namespace Talnetec.Glue.Math3d
 {
 	public class Vec4
 	{
@@ -84,6 +84,11 @@ namespace Talnetec.Effects
 		static public Vec4 operator*(Vec4 v1, Vec4 v2)
 		{
 			return new Vec4(v1.X*v2.X, v1.Y*v2.Y, v1.Z*v2.Z, v1.W*v2.W);
+		}
+
+		static public Vec4 operator+(Vec4 v1, Vec4 v2)
+		{
+			return new Vec4(v1.X+v2.X, v1.Y+v2.Y, v1.Z+v2.Z, v1.W+v2.W);
 		}
 
 		static public Vec4 operator*(Vec4 v1, float f)
