@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Talnetec.Glue;
+using Tao.OpenGl;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Talnetec.Tests
+{
+	/// <summary>
+	/// Starts the engine once as KickStart does (configuration, Core.Init, the GLUT window) in the
+	/// run folder, and runs all GL work on the one thread that owns the window.
+	/// </summary>
+	public static class Engine
+	{
+		public static readonly string RunDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+		public static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+		private static BlockingCollection<Action> work;
+
+		static Engine()
+		{
+			Environment.CurrentDirectory = RunDir;
+			Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+			// The thread reads a local: touching a static field of Engine would wait for this
+			// static constructor.
+			BlockingCollection<Action> queue = work = new BlockingCollection<Action>();
+			Thread thread = new Thread(() => {
+				Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+				foreach(Action action in queue.GetConsumingEnumerable()) action();
+			});
+			thread.IsBackground = true;
+			thread.Start();
+			Run(() => {
+				Configuration.Load("configuration.xml");
+				Configuration.Width = 256;
+				Configuration.Height = 256;
+				Core.Init();
+				Core.PostInit();
+			});
+		}
+
+		/// <summary>
+		/// Runs the action on the GL thread and hands back its exception, if any.
+		/// </summary>
+		public static void Run(Action action)
+		{
+			Exception error = null;
+			using(ManualResetEventSlim done = new ManualResetEventSlim())
+			{
+				work.Add(() => {
+					try { action(); } catch(Exception e) { error = e; }
+					done.Set();
+				});
+				done.Wait();
+			}
+			if(error != null) throw new Exception(error.Message, error);
+		}
+
+		/// <summary>
+		/// Loads a script, as the program does, into a fresh effect list and draws it at time t.
+		/// </summary>
+		public static Script Draw(string scriptXml, double seconds)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "talnetec-script-" + Guid.NewGuid() + ".xml");
+			File.WriteAllText(file, scriptXml);
+			Script script = new Script();
+			script.effectManager = Core.EffectManager;
+			Core.EffectManager.Effects.Clear();
+			script.LoadXml(file);
+			DrawFrame(seconds);
+			return script;
+		}
+
+		public static void DrawFrame(double seconds)
+		{
+			Core.EffectManager.Draw(TimeSpan.FromSeconds(seconds));
+			Gl.glFinish();
+		}
+
+		/// <summary>
+		/// The colour at window pixel (x, y), counted from the bottom left, as bytes RGBA.
+		/// </summary>
+		public static byte[] Pixel(int x, int y)
+		{
+			byte[] rgba = new byte[4];
+			Gl.glReadPixels(x, y, 1, 1, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, rgba);
+			return rgba;
+		}
+	}
+}
