@@ -38,6 +38,9 @@ namespace Talnetec.Tests
 				Configuration.Height = 256;
 				Core.Init();
 				Core.PostInit();
+				// The music plays, held still, so that tests set the time the effects see.
+				Core.Music.Play(Configuration.DataDir + "demo.ogg");
+				Music.Input.Paused = true;
 			});
 		}
 
@@ -75,6 +78,7 @@ namespace Talnetec.Tests
 
 		public static void DrawFrame(double seconds)
 		{
+			Music.Input.Position = (float)seconds;
 			Core.EffectManager.Draw(TimeSpan.FromSeconds(seconds));
 			Gl.glFinish();
 		}

@@ -30,7 +30,7 @@ namespace csogg
 		public bool Eos { get { return eos; } }
 
 		/// <summary>
-		/// Seconds decoded so far; setting it seeks, within the length of the stream.
+		/// Seconds decoded so far; setting it seeks (before the start means the start).
 		/// </summary>
 		public float Position
 		{
@@ -40,9 +40,9 @@ namespace csogg
 				lock(this)
 				{
 					if(reader == null) return;
-					double seconds = Math.Max(0.0, Math.Min(value, reader.TotalTime.TotalSeconds));
-					reader.TimePosition = TimeSpan.FromSeconds(seconds);
-					eos = false;
+					// Seeking to or past the end ends the stream.
+					eos = value >= reader.TotalTime.TotalSeconds;
+					if(!eos) reader.TimePosition = TimeSpan.FromSeconds(Math.Max(0.0, value));
 				}
 			}
 		}
