@@ -27,6 +27,9 @@ namespace Talnetec.Tests
 			}
 			Directory.CreateDirectory(Path.Combine(dir, "launchers"));
 			File.Copy(Path.Combine(Engine.DataDir, "tone.ogg"), Path.Combine(dir, "data", "demo.ogg"), true);
+			// No launcher dialog: the launchers folder is empty.
+			string config = Path.Combine(dir, "configuration.xml");
+			File.WriteAllText(config, File.ReadAllText(config).Replace("launchers/Launcher.dll", ""));
 			return dir;
 		}
 
