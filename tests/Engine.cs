@@ -84,6 +84,34 @@ namespace Talnetec.Tests
 		}
 
 		/// <summary>
+		/// Writes a 64x64 image into the data folder, in vertical stripes of the given colours.
+		/// </summary>
+		public static string Image(string name, params System.Drawing.Color[] stripes)
+		{
+			using(System.Drawing.Bitmap image = new System.Drawing.Bitmap(64, 64))
+			{
+				for(int x = 0; x < 64; x++)
+					for(int y = 0; y < 64; y++)
+						image.SetPixel(x, y, stripes[x * stripes.Length / 64]);
+				image.Save(Path.Combine(RunDir, "data", name + ".png"));
+			}
+			return name + ".png";
+		}
+
+		/// <summary>
+		/// The number of window pixels whose red, green and blue are all above 200.
+		/// </summary>
+		public static int WhitePixels()
+		{
+			byte[] rgba = new byte[256 * 256 * 4];
+			Gl.glReadPixels(0, 0, 256, 256, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, rgba);
+			int count = 0;
+			for(int i = 0; i < rgba.Length; i += 4)
+				if(rgba[i] > 200 && rgba[i + 1] > 200 && rgba[i + 2] > 200) count++;
+			return count;
+		}
+
+		/// <summary>
 		/// The colour at window pixel (x, y), counted from the bottom left, as bytes RGBA.
 		/// </summary>
 		public static byte[] Pixel(int x, int y)

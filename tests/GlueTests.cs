@@ -210,11 +210,13 @@ namespace Talnetec.Tests
 		public void FftBarsFollowATone()
 		{
 			Engine.Run(() => { });
+			IMusicInput engineInput = Music.Input;
 			Music music = new Music();
 			music.Play(tone);
 			Thread.Sleep(600);
 			for(int i = 0; i < 30; i++) music.UpdateSamples();
 			music.Stop();
+			Music.Input = engineInput;
 			// 440 Hz lies in bins 20 to 24 of the 2048-point FFT, bar 8; bar 25 gets leakage only.
 			Assert.True((float)Parser.FftBar[8] > 1.0f, "bar 8 is " + Parser.FftBar[8]);
 			Assert.True((float)Parser.FftBar[25] < 0.3f, "bar 25 is " + Parser.FftBar[25]);

@@ -13,7 +13,7 @@ namespace Talnetec.Tests
 		public void DialogWritesTheChosenSizeBack()
 		{
 			Engine.Run(() => { });
-			int width = Configuration.Width;
+			int width = Configuration.Width, height = Configuration.Height;
 			EventHandler accept = null;
 			accept = (sender, e) => {
 				Form dialog = Application.OpenForms[0];
@@ -34,7 +34,7 @@ namespace Talnetec.Tests
 			finally
 			{
 				Application.Idle -= accept;
-				Configuration.Height = width;
+				Configuration.Height = height;
 				Configuration.FullScreen = false;
 			}
 		}

@@ -123,11 +123,11 @@ namespace Talnetec.Effects
 		
 			// Clamping to the edge keeps blur taps past the border from wrapping around to the
 			// opposite side.
-			renderBuffer.ClampS = Texture.Clamp.ToEdge;
-			renderBuffer.ClampT = Texture.Clamp.ToEdge;
+			renderBuffer.ClampS = Texture.Clamp.Edge;
+			renderBuffer.ClampT = Texture.Clamp.Edge;
 
-			renderBuffer2.ClampS = Texture.Clamp.ToEdge;
-			renderBuffer2.ClampT = Texture.Clamp.ToEdge;
+			renderBuffer2.ClampS = Texture.Clamp.Edge;
+			renderBuffer2.ClampT = Texture.Clamp.Edge;
 		}
 
 

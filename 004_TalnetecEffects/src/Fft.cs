@@ -4,7 +4,6 @@ using Tao.OpenGl;
 using Exocortex.DSP;
 using Talnetec.Video;
 using Talnetec.Glue;
-using Talnetec.Glue.Core;
 
 namespace Talnetec.Effects
 {

@@ -93,7 +93,7 @@ namespace Talnetec.Effects {
 			shader.Bind();
 
 			// Set uniforms //
-			shader.SetUniform("blurPasses", (float)iPasses);
+			shader.SetUniform("blurPasses", iPasses);
 			shader.SetUniform("blurRadius", (float)fRadius);
 			shader.SetUniform("distortRadius", (float)fDistort);
 
@@ -101,6 +101,10 @@ namespace Talnetec.Effects {
 			Gl.glLoadIdentity();
 			Gl.glEnable(Gl.GL_TEXTURE_2D);
 			
+			// The distortion map goes to texture1 //
+			shader.SetUniform("Texture1", 1);
+			this.distortMap.Bind(1);
+
 			// Set texture to Gl texture0, and tell the shader //
 			shader.SetUniform("Texture0", 0);
 			Gl.glActiveTextureARB(Gl.GL_TEXTURE0);

@@ -8,6 +8,9 @@ namespace Talnetec.Effects
     /// </summary>
     public class EffectTemplate1 : Effect
     {
+        [Parameter]
+        public float timer;
+
         public EffectTemplate1()
         {       
 

@@ -1,0 +1,235 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Talnetec.Glue;
+using Talnetec.Video;
+using Tao.OpenGl;
+using Xunit;
+
+namespace Talnetec.Tests
+{
+	/// <summary>
+	/// Each effect loaded from a script, as the program loads it, drawn at one time of the music
+	/// (the effect runs from 0 to 8 s), and read back from the 256x256 window.
+	/// </summary>
+	public class EffectTests
+	{
+		private static byte[] pixel;
+
+		/// <summary>
+		/// textures: name=colour,colour... (vertical stripes); parameters: name=value pairs, a
+		/// texture parameter's value starting with @.
+		/// </summary>
+		private static void draw(string type, string textures, string parameters, double seconds = 1)
+		{
+			string script = "<script><textures>";
+			foreach(string texture in textures.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] parts = texture.Split('=');
+				Color[] colours = Array.ConvertAll(parts[1].Split(','), Color.FromName);
+				script += "<texture name='" + parts[0] + "'><filename>" + Engine.Image(parts[0], colours) + "</filename></texture>";
+			}
+			script += "</textures><effects><effect type='" + type + "' name='" + type + "' start='0' stop='8'>";
+			foreach(string parameter in parameters.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] parts = parameter.Split('=');
+				string kind = parts[1].StartsWith("@") ? "texture" : "function";
+				script += "<parameter name='" + parts[0] + "' type='" + kind + "' value='" + parts[1].TrimStart('@') + "'/>";
+			}
+			script += "</effect></effects></script>";
+			Engine.Draw(script, seconds);
+		}
+
+		private static byte[] at(int x, int y)
+		{
+			return pixel = Engine.Pixel(x, y);
+		}
+
+		private static void Is(Color colour, int x, int y)
+		{
+			byte[] p = at(x, y);
+			string seen = "(" + p[0] + "," + p[1] + "," + p[2] + ") at " + x + "," + y;
+			Assert.True(Math.Abs(p[0] - colour.R) < 40 && Math.Abs(p[1] - colour.G) < 40 && Math.Abs(p[2] - colour.B) < 40, colour.Name + " expected, " + seen);
+		}
+
+		[Fact]
+		public void Layer()
+		{
+			Engine.Run(() => {
+				draw("Layer", "layer=Red", "texture=@layer width=0.5 height=t*4 alpha=1");
+				Is(Color.Red, 128, 128);
+				Is(Color.Black, 8, 128);
+				// t is 1/8 at 1 s, so the quad is half as high as the window.
+				Is(Color.Red, 128, 70);
+				Is(Color.Black, 128, 60);
+			});
+		}
+
+		[Fact]
+		public void Pixelater()
+		{
+			// So coarse that the whole screen takes the colour of the texture's centre.
+			Engine.Run(() => {
+				draw("Pixelater", "pixelate=Red,Lime,Lime,Blue", "texture=@pixelate size=0.004");
+				Is(Color.Lime, 8, 128);
+				Is(Color.Lime, 248, 128);
+			});
+		}
+
+		[Fact]
+		public void Slideshow()
+		{
+			Engine.Run(() => {
+				string script = "texture1=@slide1 texture2=@slide2 index=t";
+				// At 1 s the index is 0.25 of the way: the next image is blended over at 0.75.
+				draw("Slideshow", "slide1=Red slide2=Blue", script, 1);
+				Is(Color.FromArgb(64, 0, 191), 128, 128);
+				Core.EffectManager.Effects[0].SetParam("transition", "plain");
+				Engine.DrawFrame(1);
+				Is(Color.Red, 128, 128);
+				Engine.DrawFrame(5);
+				Is(Color.Blue, 128, 128);
+			});
+		}
+
+		[Fact]
+		public void RotoZoom()
+		{
+			Engine.Run(() => {
+				draw("RotoZoom", "roto=Red,Lime", "texture=@roto angle=3.14159 zoom=1");
+				Is(Color.Lime, 16, 128);
+				Is(Color.Red, 240, 128);
+			});
+		}
+
+		[Fact]
+		public void Twirl()
+		{
+			// Half a turn at 0.4 from the centre, less further in.
+			Engine.Run(() => {
+				draw("Twirl", "twirl=Red,Lime", "texture=@twirl angle=1.2566");
+				Is(Color.Red, 230, 128);
+			});
+		}
+
+		[Fact]
+		public void GridPixelshaded()
+		{
+			Engine.Run(() => {
+				draw("GridPixelshaded", "grid=Red,Lime,Lime,Blue", "texture=@grid amplitude=0 zoom=0.5");
+				Is(Color.Lime, 16, 128);
+				Is(Color.Lime, 240, 128);
+			});
+		}
+
+		[Fact]
+		public void UvDistort()
+		{
+			Engine.Run(() => {
+				draw("UvDistort", "uv=Red,Lime uvshift=Maroon", "texture=@uv redgreen=@uvshift");
+				Is(Color.Lime, 16, 128);
+			});
+		}
+
+		[Fact]
+		public void WaterPixelshaded()
+		{
+			Engine.Run(() => {
+				draw("WaterPixelshaded", "water=Red,Lime waterdir=Maroon", "texture=@water direction=@waterdir");
+				Is(Color.Lime, 16, 128);
+			});
+		}
+
+		[Fact]
+		public void Distort()
+		{
+			// A black distortion map shifts by half the distort radius: (0.5, 0.5).
+			Engine.Run(() => {
+				draw("Distort", "distort=Red,Lime distortmap=Black", "textureMap=@distort distortMap=@distortmap distort=1");
+				byte[] p = at(16, 128);
+				Assert.True(p[1] > 150 && p[0] < 50, "green expected at 16,128: " + p[0] + "," + p[1]);
+			});
+		}
+
+		[Fact]
+		public void BlurPixelshaded()
+		{
+			Engine.Run(() => {
+				draw("BlurPixelshaded", "blurps=Red,Lime", "texture=@blurps radius=0.02");
+				byte[] p = at(126, 128);
+				Assert.True(p[0] > 40 && p[1] > 40, "red and green mixed at the edge: " + p[0] + "," + p[1]);
+				Is(Color.Red, 64, 128);
+			});
+		}
+
+		[Fact]
+		public void BlurMap()
+		{
+			Engine.Run(() => {
+				draw("BlurMap", "blurmap=Red,Lime blurmapmap=White", "texture=@blurmap blurmap=@blurmapmap radius=0.05 alpha=1");
+				byte[] p = at(128, 128);
+				Assert.True(p[0] > 40 && p[1] > 40, "red and green mixed at the edge: " + p[0] + "," + p[1]);
+				Is(Color.Red, 64, 128);
+			});
+		}
+
+		[Fact]
+		public void Blur()
+		{
+			// Blur smears the texture itself to the right (half way at lengthX 128; lengthY 256
+			// keeps the row above out of it).
+			Engine.Run(() => {
+				draw("Blur", "blur=Red,Lime", "texture=@blur lengthX=128 lengthY=256");
+				Manager<Texture>.Get("blur").Bind();
+				byte[] image = new byte[64 * 64 * 4];
+				Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, image);
+				int edge = (10 * 64 + 32) * 4;
+				Assert.InRange(image[edge], 100, 155);
+				Assert.InRange(image[edge + 1], 100, 155);
+				Assert.Equal(255, image[(10 * 64 + 16) * 4]);
+			});
+		}
+
+		[Fact]
+		public void Fft()
+		{
+			Engine.Run(() => {
+				draw("Fft", "", "");
+				Assert.Equal(0, Engine.WhitePixels());
+				KeyBoard.KeyPressed('f', 'f', 0);
+				Engine.DrawFrame(1);
+				Assert.True(Engine.WhitePixels() > 100, "the spectrum's frame is drawn");
+				KeyBoard.KeyPressed('f', 'f', 0);
+			});
+		}
+
+		[Fact]
+		public void ShowTexture()
+		{
+			Engine.Run(() => {
+				draw("ShowTexture", "show=Blue", "");
+				Is(Color.Black, 128, 192);
+				for(int i = 0; i < 500 && (TextureManager.SelectedTexture == null || TextureManager.SelectedTexture.Name != "show"); i++)
+					KeyBoard.KeyPressed('u', 'u', 0);
+				KeyBoard.KeyPressed('y', 'y', 0);
+				KeyBoard.KeyPressed('u', 'u', 0);
+				KeyBoard.KeyPressed('t', 't', 0);
+				Engine.DrawFrame(1);
+				Assert.Equal("show", TextureManager.SelectedTexture.Name);
+				// The colour above, the alpha below.
+				Is(Color.Blue, 128, 192);
+				Is(Color.White, 128, 64);
+				KeyBoard.KeyPressed('t', 't', 0);
+			});
+		}
+
+		[Fact]
+		public void EffectTemplate1()
+		{
+			Engine.Run(() => {
+				draw("EffectTemplate1", "", "");
+				Is(Color.Black, 128, 128);
+			});
+		}
+	}
+}
