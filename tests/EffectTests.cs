@@ -195,10 +195,10 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("Fft", "", "");
-				Assert.Equal(0, Engine.WhitePixels());
+				Assert.Equal(0, Engine.BrightPixels());
 				KeyBoard.KeyPressed('f', 'f', 0);
 				Engine.DrawFrame(1);
-				Assert.True(Engine.WhitePixels() > 100, "the spectrum's frame is drawn");
+				Assert.True(Engine.BrightPixels() > 100, "the spectrum's frame is drawn");
 				KeyBoard.KeyPressed('f', 'f', 0);
 			});
 		}

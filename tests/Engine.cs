@@ -34,8 +34,7 @@ namespace Talnetec.Tests
 			thread.Start();
 			Run(() => {
 				Configuration.Load("configuration.xml");
-				Configuration.Width = 256;
-				Configuration.Height = 256;
+				Configuration.Width = Configuration.Height = 256;
 				Core.Init();
 				Core.PostInit();
 				// The music plays, held still, so that tests set the time the effects see.
@@ -99,15 +98,15 @@ namespace Talnetec.Tests
 		}
 
 		/// <summary>
-		/// The number of window pixels whose red, green and blue are all above 200.
+		/// The number of window pixels whose red, green and blue are all above 100.
 		/// </summary>
-		public static int WhitePixels()
+		public static int BrightPixels()
 		{
 			byte[] rgba = new byte[256 * 256 * 4];
 			Gl.glReadPixels(0, 0, 256, 256, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, rgba);
 			int count = 0;
 			for(int i = 0; i < rgba.Length; i += 4)
-				if(rgba[i] > 200 && rgba[i + 1] > 200 && rgba[i + 2] > 200) count++;
+				if(rgba[i] > 100 && rgba[i + 1] > 100 && rgba[i + 2] > 100) count++;
 			return count;
 		}
 

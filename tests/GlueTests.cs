@@ -121,7 +121,11 @@ namespace Talnetec.Tests
 			File.WriteAllText(file, string.Format(config, "<depth>3</depth>"));
 			Error e = Assert.Throws<Error>(() => Configuration.Load(file));
 			Assert.Contains("depth", e.Message);
-			Engine.Run(() => Configuration.Load("configuration.xml"));
+			// Back to the engine's settings.
+			Engine.Run(() => {
+				Configuration.Load("configuration.xml");
+				Configuration.Width = Configuration.Height = 256;
+			});
 		}
 	}
 
