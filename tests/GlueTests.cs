@@ -211,6 +211,32 @@ namespace Talnetec.Tests
 		}
 
 		[Fact]
+		public void DirectSoundPullsTheMusicToItsEnd()
+		{
+			Engine.Run(() => { });
+			IMusicInput engineInput = Music.Input;
+			Music music = new Music();
+			try
+			{
+				object output = typeof(Music).GetField("output", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(music);
+				Assert.Equal("Talnetec.Glue.DirectSound", output.GetType().FullName);
+				System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+				music.Play(tone);
+				Thread.Sleep(500);
+				Assert.InRange(music.Pos.TotalSeconds, 0.3, 0.9);
+				while(!music.FinishedPlaying && clock.Elapsed.TotalSeconds < 5) Thread.Sleep(50);
+				Assert.True(music.FinishedPlaying);
+				// A one-second tune takes about a second at the device's byte rate.
+				Assert.InRange(clock.Elapsed.TotalSeconds, 0.8, 2.5);
+			}
+			finally
+			{
+				music.Stop();
+				Music.Input = engineInput;
+			}
+		}
+
+		[Fact]
 		public void FftBarsFollowATone()
 		{
 			Engine.Run(() => { });

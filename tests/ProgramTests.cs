@@ -62,6 +62,12 @@ namespace Talnetec.Tests
 			Assert.Contains("line written:", output);
 			// The number of lines logged while loading is written back for the next loading bar.
 			Assert.DoesNotContain("count=\"100\"", File.ReadAllText(Path.Combine(dir, "configuration.xml")));
+			Assert.DoesNotContain("Couldn't load DirectSound", output);
+
+			// Without the DirectSound output the music goes to the null output.
+			File.Delete(Path.Combine(dir, "music", "output", "directsound.dll"));
+			Assert.Equal(0, start(dir, "", out output));
+			Assert.Contains("Couldn't load DirectSound device", output);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Tao.OpenGl;
 using Tao.Platform.Windows;
-using Talnetec.Mouse;
 using Talnetec;
 using Talnetec.Video;
 using System.Drawing;
@@ -147,7 +146,7 @@ public class VideoWin32 : Video {
 		bool handle = true;
 		KeyBoard.KeyModifiers mods = (KeyBoard.KeyModifiers)0;
 		if(args.Shift) mods |= KeyBoard.KeyModifiers.Shift;
-		if(args.Control) mods |= KeyBoard.KeyModifiers.Ctrl;
+		if(args.Control) mods |= KeyBoard.KeyModifiers.Control;
 		if(args.Alt) mods |= KeyBoard.KeyModifiers.Alt;
 		// Only Shift is checked here, so 'A' (65) becomes 'a' (97) whenever Shift is not held.
 		if(!args.Shift) {
@@ -317,14 +316,14 @@ public class VideoWin32 : Video {
 	private void onmousewheel(object obj,MouseEventArgs args) {
 		Mouse.MouseButtonEventArgs buttonArgs = new Mouse.MouseButtonEventArgs();
 		buttonArgs.Up = false;
-		// A negative Delta (wheel toward the user) is sent as ScrollUp, and a positive one as
-		// ScrollDown. A Delta of 0 leaves Button at its default value. Only a down event is sent
+		// A negative Delta (wheel toward the user) is sent as WheelUp, and a positive one as
+		// WheelDown. A Delta of 0 leaves Button at its default value. Only a down event is sent
 		// for the wheel.
 		if(args.Delta < 0) {
-			buttonArgs.Button = Mouse.MouseButtons.ScrollUp;
+			buttonArgs.Button = Mouse.MouseButtons.WheelUp;
 		}
 		if(args.Delta > 0) {
-			buttonArgs.Button = Mouse.MouseButtons.ScrollDown;
+			buttonArgs.Button = Mouse.MouseButtons.WheelDown;
 		}
 		Mouse.MouseButtonDownEvent(this,buttonArgs);
 	}
