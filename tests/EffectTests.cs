@@ -223,6 +223,39 @@ namespace Talnetec.Tests
 			});
 		}
 
+		private static string ipy(string file)
+		{
+			return "<effect type='Ipy' name='" + file + "' start='0' stop='8'><parameter name='rootDirectory' type='System.String' value=''/>" +
+				"<parameter name='filename' type='System.String' value='" + file + "'/></effect>";
+		}
+
+		[Fact]
+		public void IpyRunsItsScriptEachFrame()
+		{
+			Engine.Run(() => {
+				File.WriteAllText("data/ipytest.py", "glColor3f(Ipy.timer * 8, 0, 1)\nglBegin(GL_QUADS)\n" +
+					"glVertex2f(-1, -1)\nglVertex2f(1, -1)\nglVertex2f(1, 1)\nglVertex2f(-1, 1)\nglEnd()\n");
+				Engine.Draw("<script><effects>" + ipy("ipytest.py") + "</effects></script>", 0.5);
+				// The timer is 1/16 at 0.5 s.
+				Is(Color.FromArgb(128, 0, 255), 128, 128);
+			});
+		}
+
+		[Fact]
+		public void IpyStopsOnAnError()
+		{
+			// The broken script stops its effect, and the layer after it still draws.
+			Engine.Run(() => {
+				File.WriteAllText("data/ipybroken.py", "glColor3f(1, 0, 0\n");
+				Engine.Draw("<script><textures><texture name='ipylayer'><filename>" + Engine.Image("ipylayer", Color.Lime) + "</filename></texture></textures><effects>" +
+					ipy("ipybroken.py") +
+					"<effect type='Layer' name='after' start='0' stop='8'><parameter name='texture' type='texture' value='ipylayer'/><parameter name='alpha' type='function' value='1'/></effect>" +
+					"</effects></script>", 1);
+				Is(Color.Lime, 128, 128);
+				Assert.True(Core.EffectManager.Effects[0].GetType().GetField("stopped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Core.EffectManager.Effects[0]) is true);
+			});
+		}
+
 		[Fact]
 		public void EffectTemplate1()
 		{
