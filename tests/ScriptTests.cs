@@ -62,6 +62,10 @@ namespace Talnetec.Tests
 				File.WriteAllText("data/solid.vert", "void main() { gl_Position = ftransform(); } // position");
 				File.WriteAllText("data/solid.frag", "void main() { gl_FragColor = vec4(0.0, 0.0, 1.0, 1.0); }");
 				Engine.Draw("<script><shaders><shader name='solid' vertex='data/solid.vert' fragment='data/solid.frag'/></shaders></script>", 1);
+				Gl.glMatrixMode(Gl.GL_PROJECTION);
+				Gl.glLoadIdentity();
+				Gl.glMatrixMode(Gl.GL_MODELVIEW);
+				Gl.glLoadIdentity();
 				Manager<Shader>.Get("solid").Bind();
 				Gl.glBegin(Gl.GL_QUADS);
 				Gl.glVertex2d(-1, -1); Gl.glVertex2d(1, -1); Gl.glVertex2d(1, 1); Gl.glVertex2d(-1, 1);

@@ -466,8 +466,8 @@ namespace Talnetec.Effects
                             fsm.CellGradient = TextureManager.LoadTexture(DataDir + gradName, DataDir + gradName);
                             // Clamping keeps lookups at the gradient's ends from wrapping round to
                             // the other side.
-                            fsm.CellGradient.ClampS = Texture.Clamp.GL_CLAMP_TO_EDGE;
-                            fsm.CellGradient.ClampT = Texture.Clamp.GL_CLAMP_TO_EDGE;
+                            fsm.CellGradient.ClampS = Texture.Clamp.Edge;
+                            fsm.CellGradient.ClampT = Texture.Clamp.Edge;
                             mat = fsm;
                             break;
                         }

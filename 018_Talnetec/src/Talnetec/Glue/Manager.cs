@@ -29,12 +29,11 @@ namespace Talnetec.Glue
 		}
 
 		/// <summary>
-		/// Stores the value under a name that is not yet in use.
+		/// Stores the value under the name, as Set does.
 		/// </summary>
 		public static void Add(string name, T value)
 		{
-			if(data.ContainsKey(name)) throw new Error(typeof(T).Name + " " + name + " is already defined");
-			data.Add(name, value);
+			Set(name, value);
 		}
 	}
 }

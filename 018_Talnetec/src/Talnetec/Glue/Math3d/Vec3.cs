@@ -1,4 +1,5 @@
 using System;
+using Tao.OpenGl;
 
 namespace Talnetec.Glue.Math3d
 {
@@ -32,6 +33,50 @@ namespace Talnetec.Glue.Math3d
 				Z /= n;
 			}
 			return this;
+		}
+
+		/// <summary>
+		/// The squared length, X*X + Y*Y + Z*Z.
+		/// </summary>
+		public float LengthSQR
+		{
+			get { return X*X + Y*Y + Z*Z; }
+		}
+
+		public void glVertex()
+		{
+			Gl.glVertex3f(X, Y, Z);
+		}
+
+		/// <summary>
+		/// The vertex at this point plus length times the given direction.
+		/// </summary>
+		public void glVertex(Vec3 direction, float length)
+		{
+			Gl.glVertex3f(X + direction.X * length, Y + direction.Y * length, Z + direction.Z * length);
+		}
+
+		public void glNormal()
+		{
+			Gl.glNormal3f(X, Y, Z);
+		}
+
+		public void glTranslate()
+		{
+			Gl.glTranslatef(X, Y, Z);
+		}
+
+		public void glScale()
+		{
+			Gl.glScalef(X, Y, Z);
+		}
+
+		/// <summary>
+		/// This vector as the texture coordinate of texture unit channel.
+		/// </summary>
+		public void BindTextureChannel(int channel)
+		{
+			Gl.glMultiTexCoord3f(Gl.GL_TEXTURE0 + channel, X, Y, Z);
 		}
 
 		public static Vec3 Cross(Vec3 a, Vec3 b)

@@ -6,6 +6,8 @@ namespace Talnetec.Glue.Mesh
 	public class Material
 	{
 		public string Name;
+		public Texture Diffuse;
+		public Texture Lightmap;
 
 		public override string ToString()
 		{

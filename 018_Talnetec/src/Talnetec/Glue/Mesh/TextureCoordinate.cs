@@ -1,0 +1,10 @@
+using System;
+
+namespace Talnetec.Glue.Mesh
+{
+	[Serializable]
+	public class TextureCoordinate
+	{
+		public float U, V;
+	}
+}
