@@ -25,17 +25,17 @@ namespace Talnetec.Glue.Math3d
 
 		public void glDrawQuad()
 		{
-			Gl.glBegin(Gl.GL_QUADS);
-				Gl.glVertex2f(Min.X, Min.Y);
-				Gl.glVertex2f(Max.X, Min.Y);
-				Gl.glVertex2f(Max.X, Max.Y);
-				Gl.glVertex2f(Min.X, Max.Y);
-			Gl.glEnd();
+			draw(Gl.GL_QUADS);
 		}
 
 		public void glDrawLines()
 		{
-			Gl.glBegin(Gl.GL_LINE_LOOP);
+			draw(Gl.GL_LINE_LOOP);
+		}
+
+		private void draw(int mode)
+		{
+			Gl.glBegin(mode);
 				Gl.glVertex2f(Min.X, Min.Y);
 				Gl.glVertex2f(Max.X, Min.Y);
 				Gl.glVertex2f(Max.X, Max.Y);
