@@ -233,7 +233,8 @@ namespace Talnetec.Tests
 		public void IpyRunsItsScriptEachFrame()
 		{
 			Engine.Run(() => {
-				File.WriteAllText("data/ipytest.py", "glColor3f(Ipy.timer * 8, 0, 1)\nglBegin(GL_QUADS)\n" +
+				File.WriteAllText("data/ipytest.py", "glMatrixMode(GL_PROJECTION)\nglLoadIdentity()\nglMatrixMode(GL_MODELVIEW)\nglLoadIdentity()\n" +
+					"glColor3f(Ipy.timer * 8, 0, 1)\nglBegin(GL_QUADS)\n" +
 					"glVertex2f(-1, -1)\nglVertex2f(1, -1)\nglVertex2f(1, 1)\nglVertex2f(-1, 1)\nglEnd()\n");
 				Engine.Draw("<script><effects>" + ipy("ipytest.py") + "</effects></script>", 0.5);
 				// The timer is 1/16 at 0.5 s.
