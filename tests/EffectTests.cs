@@ -14,8 +14,6 @@ namespace Talnetec.Tests
 	/// </summary>
 	public class EffectTests
 	{
-		private static byte[] pixel;
-
 		/// <summary>
 		/// textures: name=colour,colour... (vertical stripes); parameters: name=value pairs, a
 		/// texture parameter's value starting with @.
@@ -40,28 +38,16 @@ namespace Talnetec.Tests
 			Engine.Draw(script, seconds);
 		}
 
-		private static byte[] at(int x, int y)
-		{
-			return pixel = Engine.Pixel(x, y);
-		}
-
-		private static void Is(Color colour, int x, int y)
-		{
-			byte[] p = at(x, y);
-			string seen = "(" + p[0] + "," + p[1] + "," + p[2] + ") at " + x + "," + y;
-			Assert.True(Math.Abs(p[0] - colour.R) < 40 && Math.Abs(p[1] - colour.G) < 40 && Math.Abs(p[2] - colour.B) < 40, colour.Name + " expected, " + seen);
-		}
-
 		[Fact]
 		public void Layer()
 		{
 			Engine.Run(() => {
 				draw("Layer", "layer=Red", "texture=@layer width=0.5 height=t*4 alpha=1");
-				Is(Color.Red, 128, 128);
-				Is(Color.Black, 8, 128);
+				Engine.IsColour(Color.Red, 128, 128);
+				Engine.IsColour(Color.Black, 8, 128);
 				// t is 1/8 at 1 s, so the quad is half as high as the window.
-				Is(Color.Red, 128, 70);
-				Is(Color.Black, 128, 60);
+				Engine.IsColour(Color.Red, 128, 70);
+				Engine.IsColour(Color.Black, 128, 60);
 			});
 		}
 
@@ -71,8 +57,8 @@ namespace Talnetec.Tests
 			// So coarse that the whole screen takes the colour of the texture's centre.
 			Engine.Run(() => {
 				draw("Pixelater", "pixelate=Red,Lime,Lime,Blue", "texture=@pixelate size=0.004");
-				Is(Color.Lime, 8, 128);
-				Is(Color.Lime, 248, 128);
+				Engine.IsColour(Color.Lime, 8, 128);
+				Engine.IsColour(Color.Lime, 248, 128);
 			});
 		}
 
@@ -83,12 +69,12 @@ namespace Talnetec.Tests
 				string script = "texture1=@slide1 texture2=@slide2 index=t";
 				// At 1 s the index is 0.25 of the way: the next image is blended over at 0.75.
 				draw("Slideshow", "slide1=Red slide2=Blue", script, 1);
-				Is(Color.FromArgb(64, 0, 191), 128, 128);
+				Engine.IsColour(Color.FromArgb(64, 0, 191), 128, 128);
 				Core.EffectManager.Effects[0].SetParam("transition", "plain");
 				Engine.DrawFrame(1);
-				Is(Color.Red, 128, 128);
+				Engine.IsColour(Color.Red, 128, 128);
 				Engine.DrawFrame(5);
-				Is(Color.Blue, 128, 128);
+				Engine.IsColour(Color.Blue, 128, 128);
 			});
 		}
 
@@ -97,8 +83,8 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("RotoZoom", "roto=Red,Lime", "texture=@roto angle=3.14159 zoom=1");
-				Is(Color.Lime, 16, 128);
-				Is(Color.Red, 240, 128);
+				Engine.IsColour(Color.Lime, 16, 128);
+				Engine.IsColour(Color.Red, 240, 128);
 			});
 		}
 
@@ -108,7 +94,7 @@ namespace Talnetec.Tests
 			// Half a turn at 0.4 from the centre, less further in.
 			Engine.Run(() => {
 				draw("Twirl", "twirl=Red,Lime", "texture=@twirl angle=1.2566");
-				Is(Color.Red, 230, 128);
+				Engine.IsColour(Color.Red, 230, 128);
 			});
 		}
 
@@ -117,8 +103,8 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("GridPixelshaded", "grid=Red,Lime,Lime,Blue", "texture=@grid amplitude=0 zoom=0.5");
-				Is(Color.Lime, 16, 128);
-				Is(Color.Lime, 240, 128);
+				Engine.IsColour(Color.Lime, 16, 128);
+				Engine.IsColour(Color.Lime, 240, 128);
 			});
 		}
 
@@ -127,7 +113,7 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("UvDistort", "uv=Red,Lime uvshift=Maroon", "texture=@uv redgreen=@uvshift");
-				Is(Color.Lime, 16, 128);
+				Engine.IsColour(Color.Lime, 16, 128);
 			});
 		}
 
@@ -136,7 +122,7 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("WaterPixelshaded", "water=Red,Lime waterdir=Maroon", "texture=@water direction=@waterdir");
-				Is(Color.Lime, 16, 128);
+				Engine.IsColour(Color.Lime, 16, 128);
 			});
 		}
 
@@ -146,7 +132,7 @@ namespace Talnetec.Tests
 			// A black distortion map shifts by half the distort radius: (0.5, 0.5).
 			Engine.Run(() => {
 				draw("Distort", "distort=Red,Lime distortmap=Black", "textureMap=@distort distortMap=@distortmap distort=1");
-				byte[] p = at(16, 128);
+				byte[] p = Engine.Pixel(16, 128);
 				Assert.True(p[1] > 150 && p[0] < 50, "green expected at 16,128: " + p[0] + "," + p[1]);
 			});
 		}
@@ -156,9 +142,9 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("BlurPixelshaded", "blurps=Red,Lime", "texture=@blurps radius=0.02");
-				byte[] p = at(126, 128);
+				byte[] p = Engine.Pixel(126, 128);
 				Assert.True(p[0] > 40 && p[1] > 40, "red and green mixed at the edge: " + p[0] + "," + p[1]);
-				Is(Color.Red, 64, 128);
+				Engine.IsColour(Color.Red, 64, 128);
 			});
 		}
 
@@ -167,9 +153,9 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("BlurMap", "blurmap=Red,Lime blurmapmap=White", "texture=@blurmap blurmap=@blurmapmap radius=0.05 alpha=1");
-				byte[] p = at(128, 128);
+				byte[] p = Engine.Pixel(128, 128);
 				Assert.True(p[0] > 40 && p[1] > 40, "red and green mixed at the edge: " + p[0] + "," + p[1]);
-				Is(Color.Red, 64, 128);
+				Engine.IsColour(Color.Red, 64, 128);
 			});
 		}
 
@@ -208,7 +194,7 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("ShowTexture", "show=Blue", "");
-				Is(Color.Black, 128, 192);
+				Engine.IsColour(Color.Black, 128, 192);
 				for(int i = 0; i < 500 && (TextureManager.SelectedTexture == null || TextureManager.SelectedTexture.Name != "show"); i++)
 					KeyBoard.KeyPressed('u', 'u', 0);
 				KeyBoard.KeyPressed('y', 'y', 0);
@@ -217,8 +203,8 @@ namespace Talnetec.Tests
 				Engine.DrawFrame(1);
 				Assert.Equal("show", TextureManager.SelectedTexture.Name);
 				// The colour above, the alpha below.
-				Is(Color.Blue, 128, 192);
-				Is(Color.White, 128, 64);
+				Engine.IsColour(Color.Blue, 128, 192);
+				Engine.IsColour(Color.White, 128, 64);
 				KeyBoard.KeyPressed('t', 't', 0);
 			});
 		}
@@ -238,7 +224,7 @@ namespace Talnetec.Tests
 					"glVertex2f(-1, -1)\nglVertex2f(1, -1)\nglVertex2f(1, 1)\nglVertex2f(-1, 1)\nglEnd()\n");
 				Engine.Draw("<script><effects>" + ipy("ipytest.py") + "</effects></script>", 0.5);
 				// The timer is 1/16 at 0.5 s.
-				Is(Color.FromArgb(128, 0, 255), 128, 128);
+				Engine.IsColour(Color.FromArgb(128, 0, 255), 128, 128);
 			});
 		}
 
@@ -252,7 +238,7 @@ namespace Talnetec.Tests
 					ipy("ipybroken.py") +
 					"<effect type='Layer' name='after' start='0' stop='8'><parameter name='texture' type='texture' value='ipylayer'/><parameter name='alpha' type='function' value='1'/></effect>" +
 					"</effects></script>", 1);
-				Is(Color.Lime, 128, 128);
+				Engine.IsColour(Color.Lime, 128, 128);
 				Assert.True(Core.EffectManager.Effects[0].GetType().GetField("stopped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Core.EffectManager.Effects[0]) is true);
 			});
 		}
@@ -262,7 +248,7 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				draw("EffectTemplate1", "", "");
-				Is(Color.Black, 128, 128);
+				Engine.IsColour(Color.Black, 128, 128);
 			});
 		}
 	}

@@ -111,6 +111,16 @@ namespace Talnetec.Tests
 		}
 
 		/// <summary>
+		/// Asserts that window pixel (x, y) is the colour, within 40 in each channel.
+		/// </summary>
+		public static void IsColour(System.Drawing.Color colour, int x, int y)
+		{
+			byte[] p = Pixel(x, y);
+			string seen = "(" + p[0] + "," + p[1] + "," + p[2] + ") at " + x + "," + y;
+			Xunit.Assert.True(Math.Abs(p[0] - colour.R) < 40 && Math.Abs(p[1] - colour.G) < 40 && Math.Abs(p[2] - colour.B) < 40, colour.Name + " expected, " + seen);
+		}
+
+		/// <summary>
 		/// The colour at window pixel (x, y), counted from the bottom left, as bytes RGBA.
 		/// </summary>
 		public static byte[] Pixel(int x, int y)

@@ -19,12 +19,6 @@ namespace Talnetec.Tests
 			return "<effect type='Layer' name='" + name + "' start='0' stop='8'>" + inner + "<parameter name='alpha' type='function' value='1'/>" + parameters + "</effect>";
 		}
 
-		private static void isColour(int r, int g, int b, int x, int y)
-		{
-			byte[] p = Engine.Pixel(x, y);
-			Assert.True(Math.Abs(p[0] - r) < 40 && Math.Abs(p[1] - g) < 40 && Math.Abs(p[2] - b) < 40, "(" + r + "," + g + "," + b + ") expected, (" + p[0] + "," + p[1] + "," + p[2] + ") at " + x + "," + y);
-		}
-
 		[Fact]
 		public void RenderTargetFeedsAScreenEffect()
 		{
@@ -35,8 +29,8 @@ namespace Talnetec.Tests
 					layer("intotarget", "<parameter name='texture' type='texture' value='targetsource'/><parameter name='width' type='function' value='0.5'/>", "<rendertarget texture='target'/>") +
 					layer("fromtarget", "<parameter name='texture' type='texture' value='target'/>") +
 					"</effects></script>", 1);
-				isColour(255, 0, 0, 128, 128);
-				isColour(0, 0, 0, 16, 128);
+				Engine.IsColour(Color.Red, 128, 128);
+				Engine.IsColour(Color.Black, 16, 128);
 			});
 		}
 
@@ -47,9 +41,9 @@ namespace Talnetec.Tests
 			Engine.Run(() => {
 				string parameters = "<parameter name='uScale' type='function' value='2'/><parameter name='texture' type='texture' value='{0}'/>";
 				Engine.Draw("<script>" + texture("repeated", "clamp='repeat'", Color.Red, Color.Lime) + "<effects>" + layer("repeat", string.Format(parameters, "repeated")) + "</effects></script>", 1);
-				isColour(255, 0, 0, 144, 128);
+				Engine.IsColour(Color.Red, 144, 128);
 				Engine.Draw("<script>" + texture("clamped", "clamp='edge'", Color.Red, Color.Lime) + "<effects>" + layer("edge", string.Format(parameters, "clamped")) + "</effects></script>", 1);
-				isColour(0, 255, 0, 144, 128);
+				Engine.IsColour(Color.Lime, 144, 128);
 				Error e = Assert.Throws<Error>(() => Engine.Draw("<script>" + texture("mirrored", "clamp='mirror'", Color.Red) + "</script>", 1));
 				Assert.Contains("mirror", e.Message);
 			});
@@ -71,7 +65,7 @@ namespace Talnetec.Tests
 				Gl.glVertex2d(-1, -1); Gl.glVertex2d(1, -1); Gl.glVertex2d(1, 1); Gl.glVertex2d(-1, 1);
 				Gl.glEnd();
 				Shader.UnBind();
-				isColour(0, 0, 255, 128, 128);
+				Engine.IsColour(Color.Blue, 128, 128);
 				Assert.Same(Manager<Shader>.Get("solid"), ShaderManager.LoadShaderByString("solid", "", ""));
 
 				File.WriteAllText("data/broken.frag", "void main() { gl_FragColor = nothing; }");
@@ -95,7 +89,7 @@ namespace Talnetec.Tests
 				Assert.Equal("modular", script.effectManager.Effects[0].Name);
 				Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
 				script.effectManager.Draw(TimeSpan.FromSeconds(1));
-				isColour(0, 255, 0, 128, 128);
+				Engine.IsColour(Color.Lime, 128, 128);
 
 				File.WriteAllText(file, "<script><include><file>included.xml</file></include></script>");
 				Assert.Throws<Error>(() => new Script().LoadXml(file));

@@ -26,7 +26,7 @@ namespace Talnetec.Glue.Math3d
 		/// </summary>
 		public Vec3 Normalize()
 		{
-			float n = (float)Math.Sqrt(X*X + Y*Y + Z*Z);
+			float n = (float)Math.Sqrt(LengthSQR);
 			if (n != 0) {
 				X /= n;
 				Y /= n;
