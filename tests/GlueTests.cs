@@ -21,6 +21,7 @@ namespace Talnetec.Tests
 			Assert.Equal(9f, new Parser("(1+2)*3").Calculate(), 4);
 			Assert.Equal(1f, new Parser("7%3").Calculate(), 4);
 			Assert.Equal(2.5f, new Parser("5/2").Calculate(), 4);
+			Assert.Equal(2f, new Parser("8/2/2").Calculate(), 4);
 			Assert.Equal(-1f, new Parser("2-3").Calculate(), 4);
 			Assert.Equal(1f, new Parser("s(1.5707963)").Calculate(), 4);
 			Assert.Equal(1f, new Parser("c(0)").Calculate(), 4);
