@@ -67,9 +67,9 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				string script = "texture1=@slide1 texture2=@slide2 index=t";
-				// At 1 s the index is 0.25 of the way: the next image is blended over at 0.75.
+				// At 1 s the index is 0.25 of the way: the next image is blended over at 0.25.
 				draw("Slideshow", "slide1=Red slide2=Blue", script, 1);
-				Engine.IsColour(Color.FromArgb(64, 0, 191), 128, 128);
+				Engine.IsColour(Color.FromArgb(191, 0, 64), 128, 128);
 				Core.EffectManager.Effects[0].SetParam("transition", "plain");
 				Engine.DrawFrame(1);
 				Engine.IsColour(Color.Red, 128, 128);

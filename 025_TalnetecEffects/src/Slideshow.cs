@@ -171,7 +171,7 @@ namespace Talnetec.Effects
 					Texture t2 = getTexture(oi2);
 					t2.Bind();
 					// Alpha depends only on the fractional part of tindex. Example: 1.5 gives 0.5.
-					Gl.glColor4d(1,1,1,1 - (tindex - (Math.Floor(tindex))));
+					Gl.glColor4d(1,1,1,tindex - (Math.Floor(tindex)));
 					drawSquare();
 					break;
 				default:
