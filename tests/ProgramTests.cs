@@ -78,11 +78,9 @@ namespace Talnetec.Tests
 			Assert.NotEqual(0, start(dir, "--bogus", out output));
 			Assert.Contains("unknown command line option :--bogus", output);
 
-			// -d names the folder of the script and the music.
+			// -d names the folder of the script, the music, the synchronizer and the images.
 			Directory.Move(Path.Combine(dir, "data"), Path.Combine(dir, "other"));
 			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			foreach(string name in new string[] { "synchronizer.xml", "loading.png" })
-				File.Copy(Path.Combine(dir, "other", name), Path.Combine(dir, "data", name));
 			Assert.NotEqual(0, start(dir, "-f false", out output));
 			Assert.Equal(0, start(dir, "-f false -d other/", out output));
 		}

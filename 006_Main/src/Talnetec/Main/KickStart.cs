@@ -148,6 +148,7 @@ namespace Talnetec.Main {
 				case "-d":
 				case "--data":
 					Configuration.DataDir = arguments[i+1];
+					TextureManager.DirectoryPrefix = Configuration.DataDir;
 					i++;
 					break;
 

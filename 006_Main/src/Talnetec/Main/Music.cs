@@ -73,8 +73,6 @@ public class Music
 		synchronizer = new Synchronizer();
 		samples = Talnetec.Glue.Parser.EventChannels;
 		
-		// Load config file
-		synchronizer.Load(Talnetec.Glue.Configuration.DataDir + "/synchronizer.xml");
 		synchronizer.Samples = Talnetec.Glue.Parser.EventChannels;
 		
 		fftBars = Talnetec.Glue.Parser.FftBar;
@@ -137,6 +135,8 @@ public class Music
 	
 	public void Play(string fileName) {
 		input.Load(fileName);
+		// Load config file
+		synchronizer.Load(Talnetec.Glue.Configuration.DataDir + "/synchronizer.xml");
 		
 		output.Pause = false;
 		
