@@ -75,6 +75,8 @@ namespace Talnetec.Tests
 		{
 			string dir = layOutRunFolder();
 			string output;
+			// A library in launchers/ without a configuration provider sets nothing.
+			File.Copy(Path.Combine(dir, "effects", "Layer.dll"), Path.Combine(dir, "launchers", "Layer.dll"));
 			Assert.NotEqual(0, start(dir, "--bogus", out output));
 			Assert.Contains("unknown command line option :--bogus", output);
 

@@ -105,6 +105,7 @@ namespace Talnetec.Glue
         pause = value;
         if (!value)
         {
+          halted = false;
           if (!running)
           {
             running = true;
@@ -112,16 +113,13 @@ namespace Talnetec.Glue
           }
           else 
           {
-            Monitor.Pulse(thread); 
-            Monitor.Exit(thread);
+            lock (thread)
+              Monitor.Pulse(thread); 
           }
-          halted = false;
         }
         else if (running) 
         {
-          halted = false;
-          Monitor.Pulse(thread);
-          Monitor.Enter(thread); 
+          halted = true;
         }
       }
     }  
@@ -146,8 +144,10 @@ namespace Talnetec.Glue
       {
         if (halted) 
         { 
-          Monitor.Pulse(thread);
-          Monitor.Wait(thread);
+          // Waits until Pause is cleared or the output is disposed.
+          lock (thread)
+            while (halted && running)
+              Monitor.Wait(thread);
         }
 
         // The 3 ms timeout keeps the loop polling the play position even when no notification
@@ -171,9 +171,15 @@ namespace Talnetec.Glue
     
     public void Dispose()
     {
-      running = false;
+      lock (thread)
+      {
+        running = false;
+        Monitor.Pulse(thread);
+      }
 
-      thread.Join();
+      // A thread that was never started (the output was never unpaused) has nothing to join.
+      if (thread.ThreadState != ThreadState.Unstarted)
+        thread.Join();
       
       lock (thread)
       {
@@ -182,6 +188,10 @@ namespace Talnetec.Glue
       
         if (soundDevice != null)
           soundDevice.Dispose();
+
+        owner.Dispose();
+        fillEvent[0].Close();
+        fillEvent[1].Close();
       }
     }
   }

@@ -30,17 +30,17 @@ namespace Talnetec.Glue
 			get { return pause; }
 			set
 			{
+				pause = value;
 				if (value)
 				{
 					if (running)
 					{
-						halted = false;
-						Monitor.Pulse(thread);
-						Monitor.Enter(thread);
+						halted = true;
 					}
 				}
 				else
 				{
+					halted = false;
 					if (!running)
 					{
 						running = true;
@@ -50,10 +50,9 @@ namespace Talnetec.Glue
 					}
 					else
 					{
-						Monitor.Pulse(thread);
-						Monitor.Exit(thread);
+						lock (thread)
+							Monitor.Pulse(thread);
 					}
-					halted = false;
 				}
 
 			}
@@ -71,8 +70,10 @@ namespace Talnetec.Glue
 			{
 				if (halted)
 				{
-					Monitor.Pulse(thread);
-					Monitor.Wait(thread);
+					// Waits until Pause is cleared or the output is disposed.
+					lock (thread)
+						while (halted && running)
+							Monitor.Wait(thread);
 				}
 				
 				Thread.Sleep(185);
@@ -86,9 +87,15 @@ namespace Talnetec.Glue
 		}
 		public void Dispose()
 		{
-			running = false;
-			// Blocks until the worker leaves its loop after its current sleep.
-			thread.Join();
+			lock (thread)
+			{
+				running = false;
+				Monitor.Pulse(thread);
+			}
+			// Blocks until the worker leaves its loop after its current sleep; a worker that was
+			// never started has nothing to join.
+			if (thread.ThreadState != ThreadState.Unstarted)
+				thread.Join();
 		}
 
 	}

@@ -120,7 +120,8 @@ namespace Talnetec.Main {
 						provider=(IConfigurationProvider)Activator.CreateInstance (type);
 					}
 				}
-				provider.SetConfiguration();
+				// A library without a configuration provider sets nothing.
+				if (provider != null) provider.SetConfiguration();
 			}
 		}
 
@@ -171,7 +172,7 @@ namespace Talnetec.Main {
 			script.effectManager = Core.EffectManager;
 			script.LoadXml(Configuration.DataDir + "/script.xml");
 
-			Core.Music.Play(Configuration.DataDir + "demo.ogg");
+			Core.Music.Play(Configuration.DataDir + "/demo.ogg");
 
 			Logger.GeneralWroteEvent -= new Logger.WroteEventHandler(DrawProgressIndicator);
 			KeyBoard.KeyDown -= new KeyBoard.KeyEventHandler(die);
