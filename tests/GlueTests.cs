@@ -94,6 +94,33 @@ namespace Talnetec.Tests
 		}
 	}
 
+	public class CameraTests
+	{
+		private static float[] drawn(Action doCamera)
+		{
+			float[] matrix = new float[16];
+			Tao.OpenGl.Gl.glMatrixMode(Tao.OpenGl.Gl.GL_MODELVIEW);
+			Tao.OpenGl.Gl.glLoadIdentity();
+			doCamera();
+			Tao.OpenGl.Gl.glGetFloatv(Tao.OpenGl.Gl.GL_MODELVIEW_MATRIX, matrix);
+			return matrix;
+		}
+
+		[Fact]
+		public void ManualCameraIgnoresTheTimeline()
+		{
+			Engine.Run(() => {
+				Talnetec.Glue.Math3d.Camera camera = new Talnetec.Glue.Math3d.Camera();
+				camera.Path.AddPosition(0, new Talnetec.Glue.Math3d.Vec3(0, 0, 0));
+				camera.Path.AddLookat(0, new Talnetec.Glue.Math3d.Vec3(0, 0, -1));
+				camera.Path.AddRoll(0, 0);
+				camera.manual = true;
+				camera.Move(new Talnetec.Glue.Math3d.Vec3(0, 0, 5));
+				Assert.Equal(drawn(() => camera.DoCamera()), drawn(() => camera.DoCamera(0.5f)));
+			});
+		}
+	}
+
 	public class ConfigurationTests
 	{
 		private const string config =
@@ -161,6 +188,14 @@ namespace Talnetec.Tests
 			string[] lines = File.ReadAllLines(file);
 			Assert.Equal(2, lines.Length);
 			Assert.EndsWith("\ttwo", lines[1]);
+
+			// Two threads logging at once lose no line.
+			ThreadStart many = () => { for(int i = 0; i < 200; i++) log.WriteLine("line " + i); };
+			Thread other = new Thread(many);
+			other.Start();
+			many();
+			other.Join();
+			Assert.Equal(402, File.ReadAllLines(file).Length);
 		}
 
 		[Fact]
@@ -184,6 +219,39 @@ namespace Talnetec.Tests
 	public class MusicTests
 	{
 		private static string tone = Path.Combine(Engine.DataDir, "tone.ogg");
+
+		[Theory]
+		[InlineData("music/output/null.dll")]
+		[InlineData("music/output/directsound.dll")]
+		public void OutputsPauseResumeAndDispose(string file)
+		{
+			Engine.Run(() => { });
+			Type type = Array.Find(System.Reflection.Assembly.LoadFrom(file).GetTypes(), t => typeof(IMusicOutput).IsAssignableFrom(t));
+			// Disposing an output that never played.
+			((IMusicOutput)Activator.CreateInstance(type)).Dispose();
+
+			IMusicOutput output = (IMusicOutput)Activator.CreateInstance(type);
+			int pulls = 0;
+			output.Channels = 2;
+			output.PullAudio = buffer => Interlocked.Increment(ref pulls);
+			output.Pause = false;
+			Thread.Sleep(600);
+			Assert.False(output.Pause);
+			Assert.True(pulls > 0, "pulled while playing");
+			output.Pause = true;
+			Assert.True(output.Pause);
+			Thread.Sleep(400);
+			int paused = pulls;
+			Thread.Sleep(600);
+			Assert.Equal(paused, pulls);
+			output.Pause = false;
+			output.Pause = true;
+			output.Pause = false;
+			Thread.Sleep(600);
+			Assert.True(pulls > paused, "pulls again once unpaused");
+			output.Pause = true;
+			output.Dispose();
+		}
 
 		[Fact]
 		public void OggStreamDecodesSeeksAndEnds()

@@ -54,8 +54,9 @@ namespace Talnetec.Tests
 		{
 			Engine.Run(() => {
 				File.WriteAllText("data/solid.vert", "void main() { gl_Position = ftransform(); } // position");
-				File.WriteAllText("data/solid.frag", "void main() { gl_FragColor = vec4(0.0, 0.0, 1.0, 1.0); }");
-				Engine.Draw("<script><shaders><shader name='solid' vertex='data/solid.vert' fragment='data/solid.frag'/></shaders></script>", 1);
+				// A directive ends at its line; comments in the lists are passed over.
+				File.WriteAllText("data/solid.frag", "#define BLUE vec4(0.0, 0.0, 1.0, 1.0)\nvoid main() { gl_FragColor = BLUE; }");
+				Engine.Draw("<script><shaders><!-- from files --><shader name='solid' vertex='data/solid.vert' fragment='data/solid.frag'/></shaders><textures><!-- none --></textures></script>", 1);
 				Gl.glMatrixMode(Gl.GL_PROJECTION);
 				Gl.glLoadIdentity();
 				Gl.glMatrixMode(Gl.GL_MODELVIEW);

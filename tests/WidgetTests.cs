@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using Talnetec.Glue;
 using Talnetec.Glue.Math3d;
 using Talnetec.Glue.Widgets;
@@ -76,6 +77,16 @@ namespace Talnetec.Tests
 				press(10, 200);
 				release(40, 55);
 				Assert.Equal(new[] { 2, 2, 1 }, new[] { pressed, released, clicked });
+
+				// A press outside the button goes on to its children: one placed below it.
+				Button inner = new Button(button);
+				inner.Position = new Vec2(0, 30);
+				int innerPressed = 0;
+				inner.PressedEvent += (s, e) => innerPressed++;
+				Core.RootWidget.Visible = true;
+				press(40, 85);
+				release(40, 85);
+				Assert.Equal(1, innerPressed);
 			});
 		}
 
@@ -128,6 +139,27 @@ namespace Talnetec.Tests
 				release(30, 30);
 				Assert.Equal(179, window.Size.X);
 				Assert.Equal(139, window.Size.Y);
+			});
+		}
+
+		[Fact]
+		public void TextureWidgetWithoutTextureDrawsMagenta()
+		{
+			Engine.Run(() => {
+				TextureWidget widget = new TextureWidget(Core.RootWidget);
+				try
+				{
+					widget.Position = new Vec2(100, 100);
+					widget.Size = new Vec2(50, 50);
+					Core.RootWidget.Visible = true;
+					Core.Application.RunIteration();
+					Engine.IsColour(Color.FromArgb(255, 128, 255), 125, 256 - 125);
+				}
+				finally
+				{
+					Core.RootWidget.RemoveChild(widget);
+					Core.RootWidget.Visible = false;
+				}
 			});
 		}
 

@@ -58,8 +58,14 @@ namespace CS.Log
 				body ); 
 			
 			byte[] sendbuf = ascii.GetBytes( msgbody );
-			udpc.Send(sendbuf,sendbuf.Length);
-			udpc.Close();
+			try
+			{
+				udpc.Send(sendbuf,sendbuf.Length);
+			}
+			finally
+			{
+				udpc.Close();
+			}
 		}
 	}
 }

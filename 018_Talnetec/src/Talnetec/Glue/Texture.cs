@@ -61,17 +61,17 @@ namespace Talnetec.Glue {
             return i;
         }
         public static void SelectNext() {
-            // The index runs from 0 to Count() inclusive, while Select matches only 1 to Count(),
-            // so one step of the cycle matches no entry and keeps the previous selection.
+            // The index runs from 1 to Count(), as Select numbers the entries, and wraps back to
+            // the first.
             if(selectedIndex+1 > Count()) {
-                selectedIndex=0;
+                selectedIndex=1;
             } else {
                 selectedIndex++;
             }
             Select(selectedIndex);
         }
         public static void SelectPrev() {  
-            if(selectedIndex-1 < 0) {
+            if(selectedIndex-1 < 1) {
                 // Wrapping back lands on Count(), which is the last entry under Select's 1-based
                 // numbering.
                 selectedIndex=Count();
@@ -148,6 +148,12 @@ namespace Talnetec.Glue {
                 }
                 Gl.glDeleteTextures(1,id);
                 Active = false;
+            }
+            // A render target also owns its framebuffer and depth buffer.
+            if(isTarget) {
+                Gl.glDeleteFramebuffersEXT(1,fb);
+                Gl.glDeleteRenderbuffersEXT(1,depth_rb);
+                isTarget = false;
             }
             if(bindCount < 50) {
                 Console.WriteLine(this + "bound " + bindCount +" times.");
@@ -229,6 +235,8 @@ namespace Talnetec.Glue {
 
             Bind();
             if(!System.IO.File.Exists(fileName)) {
+                Gl.glDeleteTextures(1,id);
+                Active = false;
                 throw new Error("File [" + fileName + "] does not exist!");
             }
 
@@ -248,7 +256,9 @@ namespace Talnetec.Glue {
             if(size != bitmap.Size) {
                 Console.WriteLine("*****************************************************************************\nsize error for " +
                         fileName + " is " + bitmap.Width + "x"+ bitmap.Height + " want " + size.Width + "x" +  size.Height + "\n*************************************************************************************");
-                bitmap = new Bitmap(bitmap,size);
+                Bitmap original = bitmap;
+                bitmap = new Bitmap(original,size);
+                original.Dispose();
             }
             Size s = size;
             Width = s.Width;
@@ -268,6 +278,7 @@ namespace Talnetec.Glue {
                 Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_COMPRESSED_RGBA, Width, Height, 0, Gl.GL_BGRA_EXT, Gl.GL_UNSIGNED_BYTE, bitmapData.Scan0);
                 bitmap.UnlockBits(bitmapData);
             }
+            bitmap.Dispose();
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MIN_FILTER, Gl.GL_LINEAR);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MAG_FILTER, Gl.GL_LINEAR);
 

@@ -33,6 +33,7 @@ namespace Talnetec.Glue
 				case "shaders":
 					foreach( XmlNode shader in rootNode.ChildNodes)
 					{
+						if( shader.NodeType != XmlNodeType.Element ) continue;
 						Shader shader_new = new Shader( shader.Attributes.GetNamedItem("name").InnerText);
 						shader_new.SetVertex( shader.Attributes.GetNamedItem("vertex").InnerText );
 						shader_new.SetFragment( shader.Attributes.GetNamedItem("fragment").InnerText );
@@ -67,6 +68,7 @@ namespace Talnetec.Glue
 				case "textures":
 					foreach( XmlNode tex in rootNode.ChildNodes)
 					{
+						if( tex.NodeType != XmlNodeType.Element ) continue;
 						LoadTexture( tex );
 					}
 					break;

@@ -96,12 +96,13 @@ namespace Talnetec.Glue
 			while( ( line = tr.ReadLine() ) != null )
 			{
 				line = Regex.Replace( line, @"//.*$", "");		//krep commentaar
-				line = line + "\0";								//null terminator NEWLINE
+				line = line + "\n";								//the line break, so directives end
 
 				/* store line */
 				lines.Add(line);
 			}
 
+			tr.Close();
 			return (string[])lines.ToArray( typeof(string) );
 		}
 

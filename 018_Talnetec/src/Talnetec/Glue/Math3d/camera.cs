@@ -31,7 +31,7 @@ namespace Talnetec.Glue.Math3d
 		/// 0 selects linear fog. Any other value selects exponential fog.
 		/// </summary>
 		public int FogExponential;
-		public float[] FogColor = new float[3];
+		public float[] FogColor = new float[4];
 
 		public Camera ()
 		{
@@ -146,7 +146,6 @@ namespace Talnetec.Glue.Math3d
 				Gl.glFogf(Gl.GL_FOG_END, FogFar);
 				Gl.glFogfv(Gl.GL_FOG_COLOR, FogColor);
 			}
-			manual = false;
 			
 
 			if ( manual )

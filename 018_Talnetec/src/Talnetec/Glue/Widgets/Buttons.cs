@@ -70,7 +70,7 @@ namespace Talnetec.Glue.Widgets
 				PressedEvent(this, new System.EventArgs());
 			}
 
-			else base.OnMouseButtonUp(pos, state);
+			else base.OnMouseButtonDown(pos, state);
 		}
 
 		public override void OnMouseButtonUp(Vec2 pos, MouseButtonState state)

@@ -90,6 +90,8 @@ namespace Talnetec.Glue.Widgets
 
 				textSizeX = (int)newTextureSize.X;
 				textSizeY = (int)newTextureSize.Y;
+				if(gfx != null) gfx.Dispose();
+				if(bm != null) bm.Dispose();
 				bm  = new Bitmap(textSizeX, textSizeY);
 				gfx = Graphics.FromImage(bm);
 				TextureMap = TextureManager.NewUntitled(textSizeX, textSizeY, false);

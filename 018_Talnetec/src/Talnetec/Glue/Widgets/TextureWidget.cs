@@ -56,7 +56,8 @@ namespace Talnetec.Glue.Widgets
 					Gl.glColor4f(1.0f, 0.5f, 1.0f, 1.0f);
 				}
 
-				if(StretchToFit)
+				// Without a texture the placeholder fills the widget's area.
+				if(StretchToFit || TextureMap == null)
 				{
 					ParentArea.glDrawQuad();
 				}
@@ -65,8 +66,6 @@ namespace Talnetec.Glue.Widgets
 					Gl.glTranslatef(Position.X, Position.Y, 0.0f);
 					Gl.glBegin(Gl.GL_QUADS);
 						Gl.glTexCoord2f(0,0); Gl.glVertex2f(0,                0);
-						// This branch reads TextureMap.Width and Height, so it needs TextureMap to
-						// be set.
 						Gl.glTexCoord2f(1,0); Gl.glVertex2f(TextureMap.Width, 0);
 						Gl.glTexCoord2f(1,1); Gl.glVertex2f(TextureMap.Width, TextureMap.Height);
 						Gl.glTexCoord2f(0,1); Gl.glVertex2f(0,                TextureMap.Height);
