@@ -156,6 +156,15 @@ namespace Talnetec.Tests
 				byte[] p = Engine.Pixel(128, 128);
 				Assert.True(p[0] > 40 && p[1] > 40, "red and green mixed at the edge: " + p[0] + "," + p[1]);
 				Engine.IsColour(Color.Red, 64, 128);
+
+				// Half the alpha draws the blur at half strength, also when blending was left on
+				// before the frame (as the widget overlay leaves it).
+				Core.EffectManager.Effects[0].SetParam("alpha", new Parser("0.5"));
+				Gl.glEnable(Gl.GL_BLEND);
+				Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+				Engine.DrawFrame(1);
+				Gl.glDisable(Gl.GL_BLEND);
+				Engine.IsColour(Color.FromArgb(128, 0, 0), 64, 128);
 			});
 		}
 
@@ -173,6 +182,25 @@ namespace Talnetec.Tests
 				Assert.InRange(image[edge], 100, 155);
 				Assert.InRange(image[edge + 1], 100, 155);
 				Assert.Equal(255, image[(10 * 64 + 16) * 4]);
+
+				// A texture larger than 512x512 is blurred whole.
+				using(Bitmap large = new Bitmap(1024, 1024))
+				{
+					using(Graphics g = Graphics.FromImage(large))
+					{
+						g.Clear(Color.Red);
+						g.FillRectangle(Brushes.Lime, 512, 0, 512, 1024);
+					}
+					large.Save("data/large.png");
+				}
+				Engine.Draw("<script><textures><texture name='large'><filename>large.png</filename></texture></textures><effects>" +
+					"<effect type='Blur' name='Blur' start='0' stop='8'><parameter name='texture' type='texture' value='large'/>" +
+					"<parameter name='lengthX' type='function' value='128'/><parameter name='lengthY' type='function' value='256'/></effect></effects></script>", 1);
+				Manager<Texture>.Get("large").Bind();
+				image = new byte[1024 * 1024 * 4];
+				Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, image);
+				edge = (1000 * 1024 + 512) * 4;
+				Assert.InRange(image[edge], 100, 155);
 			});
 		}
 

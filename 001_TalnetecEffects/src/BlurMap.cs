@@ -53,7 +53,7 @@ void main(void)
    
    color /= vec4(16);
    
-   gl_FragColor = color;
+   gl_FragColor = vec4(color.rgb, gl_Color.a);
 }";
 		
 		/// <summary>
@@ -68,6 +68,7 @@ void main(void)
 				vec2 tc;
 				tc = (vec2( gl_Position.x, -gl_Position.y ) + vec2( 1.0 ) ) / vec2( 2.0 );
 				gl_TexCoord[0].xy = tc.xy;
+				gl_FrontColor = gl_Color;
 			}";
 		
 		public override void Initialize(){
@@ -97,6 +98,8 @@ void main(void)
 			// The viewport must match the 512x512 offscreen buffers while both passes run; line
 			// 145 restores the screen size before the final draw.
 			Gl.glViewport(0,0,renderBuffer.Width,renderBuffer.Height);
+			// The offscreen passes replace what is in the buffers; blending is for the final draw.
+			Gl.glDisable(Gl.GL_BLEND);
 
 			// Variable 0 of the radius expression is fed the timer, so the blur amount follows
 			// time.

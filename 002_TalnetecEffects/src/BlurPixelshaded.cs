@@ -147,6 +147,8 @@ namespace Talnetec.Effects
 			// The viewport must match the 512×512 targets while drawing into the FBOs. It is reset
 			// to the screen size after the blur.
 			Gl.glViewport(0, 0, renderBuffer.Width, renderBuffer.Height);
+			// The offscreen passes and the opaque original are drawn without blending.
+			Gl.glDisable(Gl.GL_BLEND);
 			// The timer is fed in as variable 0 so the radius expression can animate.
 			radius.SetVar(0, timer);
 			radius.Calculate();

@@ -46,7 +46,7 @@ namespace Talnetec.Effects
             shader.SetUniform("blockyNess", (float)size.Calculate());
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
-			shader.SetUniform("texture", 0);
+			shader.SetUniform("Texture0", 0);
 			texture.Bind();
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 			Gl.glLoadIdentity();

@@ -26,6 +26,9 @@ namespace Talnetec.Effects {
       Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_WIDTH, mWidth);
       Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_HEIGHT, mHeight);
 
+      // The buffer grows to hold the whole texture.
+      if (data.Length < mWidth[0] * mHeight[0]) data = new uint[mWidth[0] * mHeight[0]];
+
       Tao.OpenGl.Gl.glGetTexImage(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_RGBA, Tao.OpenGl.Gl.GL_UNSIGNED_INT_8_8_8_8, data);
 
       int X = Convert.ToInt16(lengthX.Calculate()), Y = Convert.ToInt32(lengthY.Calculate());

@@ -38,8 +38,8 @@ namespace Talnetec.Effects
 			return newpos;
 		}
         /// <summary>
-        /// Z is up. The target takes the position of its last PRSAnimation child, with no null
-        /// check on that child's Position track.
+        /// Z is up. The target takes the position of its last PRSAnimation child that has a
+        /// Position track.
         /// </summary>
         public void gluLookAt()
         {
@@ -50,7 +50,7 @@ namespace Talnetec.Effects
 
 			Vec3 newtartgetpos = new Vec3(Target.Position);
 			foreach (SceneNode n in Target.Children) {
-				if (n is PRSAnimation) {
+				if (n is PRSAnimation && (n as PRSAnimation).Position != null) {
 					PRSAnimation l = n as PRSAnimation;
 					newtartgetpos = l.Position.getValue(Owner.CurrentFrame, Target.Position);
 				}

@@ -55,17 +55,12 @@ namespace Talnetec.Effects
             else
             {
                 scene3d = ld.Load(fn);
-                // A null scene from a short file is cached too, and the Show flags below then
-                // throw on it.
+                // A short file gives no scene, and nothing is cached for it.
+                if (scene3d == null)
+                    throw new Error(fn + " holds no complete scene");
                 Manager<Scene3d>.Add(fn, scene3d);
                 Console.WriteLine(" Not Cached");
             }
-            // These flags are written to the shared cached scene, so the last effect to initialise
-            // sets them for every effect using that file.
-            scene3d.ShowAxis = ShowAxis;
-            scene3d.ShowNormals = ShowNormals;
-            scene3d.ShowLights = ShowLights;
-            scene3d.ShowGrid = ShowGrid;
         }
         
         public override object Draw()
@@ -79,6 +74,10 @@ namespace Talnetec.Effects
             // scene.
             scene3d.FrameCount = FrameCount;
             scene3d.StartFrame = StartFrame;
+            scene3d.ShowAxis = ShowAxis;
+            scene3d.ShowNormals = ShowNormals;
+            scene3d.ShowLights = ShowLights;
+            scene3d.ShowGrid = ShowGrid;
             
             if (reset)
             {

@@ -203,6 +203,13 @@ namespace Talnetec.Effects {
 			shaderPass0 = ShaderManager.LoadShaderByString("CellShaderPass0", vertPass0, fragPass0);
 			shaderPass1 = ShaderManager.LoadShaderByString("CellShaderPass1", vertPass1, fragPass1);
 		}
+		public override void FreeGL ()
+		{
+			shaderPass0.DeleteProgram();
+			shaderPass1.DeleteProgram();
+			foreach (SceneNode n in Children)
+				n.FreeGL();
+		}
 		/// <summary>
 		/// Pass 0 sets CellColor through glColor because the shader reads gl_Color. The gradient
 		/// binds without a unit argument, and its sampler is set to unit 0.

@@ -161,14 +161,9 @@ namespace Talnetec.Effects {
                 }
 				Gl.glEnd();
 			Gl.glEndList();
-			// Children are compiled before the geometry is released; after this the mesh can only
-			// be drawn from the list, and ToString or the normals overlay would hit null arrays.
+			// The geometry is kept after compiling: ToString and the normals overlay read it.
 			foreach (SceneNode c in Children)
 				c.CompileDisplayList();
-			Vertices = null;
-			Normals = null;
-			TexChannels = null;
-			Faces = null;
 		}
 		public override void  ExecuteDisplayList ()
 		{
@@ -216,8 +211,8 @@ namespace Talnetec.Effects {
                 Rotation.glMul();
             Scale.glScale();
 			Material.Render(this);
-			// Draws each vertex normal as a line 5 units long with additive blending. It reads
-			// Faces, Vertices and Normals, which are null once the list has been compiled.
+			// Draws each vertex normal as a line 5 units long with additive blending, from Faces,
+			// Vertices and Normals.
 			if (Owner.ShowNormals)
 			{
 				Gl.glEnable(Gl.GL_BLEND);

@@ -30,8 +30,8 @@ void main(void)
 {
       vec3 dir = vec3(0.0);
       vec3 c1;
-      vec3 maxDir ;
-      float twoPi = 3.14159265;
+      vec3 maxDir = vec3(0.0);
+      float twoPi = 6.28318531;
 
       for (float x = 0.0; x < steps; x++) {
           c1 = texture2D( directionMap, 

@@ -24,12 +24,11 @@ namespace Talnetec.Effects
             Console.WriteLine("xml filename " + named);
             Mesh.Loader.SaxLoader loader = new Mesh.Loader.SaxLoader();
             loader.DataDir = rootDirectory;
-            // A cache hit reads back the entry stored under the bare file name, which was added in
-            // the same load as the full-path key.
+            // A cache hit reads back the entry stored under the full-path key.
             bool haskey = Glue.Manager<Glue.Mesh.Scene>.ContainsKey(named);
             if (haskey)
             {
-                mesh3d = Glue.Manager<Glue.Mesh.Scene>.Get(filename);
+                mesh3d = Glue.Manager<Glue.Mesh.Scene>.Get(named);
             }
             else
             {

@@ -480,8 +480,8 @@ namespace Talnetec.Mesh.Loader
                                             if (!isanim)
                                             {
                                                 // Adds a single look key at time 0 holding the
-                                                // unconverted point.
-                                                cam.Path.AddLookat(0, focalpoint);
+                                                // point in OpenGL axes, as the camera position.
+                                                cam.Path.AddLookat(0, AxisConvertMatrix * focalpoint);
                                             }
                                         }
                                     }
@@ -502,10 +502,11 @@ namespace Talnetec.Mesh.Loader
                         }
                         break;
                     default:
+                        // Skip already moves to the next sibling.
                         Console.Write("Skippin Targets node: ");
                         info(r);
                         r.Skip();
-                        break;
+                        continue;
                 }
                 r.Skip();
             }
@@ -630,9 +631,8 @@ namespace Talnetec.Mesh.Loader
             r.MoveToContent();
             r.Read();
             r.Read();
-            // Keys are read only inside Bezier_Scale, so other scale controllers stop the loop
-            // only at their matching end tag.
-            while (!endTag(r, "Bezier_Scale"))
+            // Keys are read inside Bezier_Scale; other scale controllers end with the subtree.
+            while (!r.EOF && !endTag(r, "Bezier_Scale"))
             {
                 switch (r.Name)
                 {
@@ -1006,9 +1006,8 @@ namespace Talnetec.Mesh.Loader
                             }
                         }
 
-                        // Stays null unless a Matrix element comes before Position, so the order
-                        // in the file matters for the camera path.
-                        Matrix matrix = null;
+                        // The axis conversion alone unless a Matrix element comes before Position.
+                        Matrix matrix = AxisConvertMatrix;
                         r.Read();
                         while (!endTag(r, "TargetCamera"))
                         {
