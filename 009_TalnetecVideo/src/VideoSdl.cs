@@ -87,7 +87,7 @@ namespace Talnetec.Video
 
 					case Sdl.SDL_VIDEORESIZE:
 						Console.WriteLine( "user wants to resize" );
-						Resize( Width, Height );
+						Resize( eventSource.resize.w, eventSource.resize.h );
 					break;
 
 					case Sdl.SDL_KEYDOWN:
@@ -116,12 +116,13 @@ namespace Talnetec.Video
 					mouseReturn = (Mouse.MouseButtons) 0x00;
 
 
-						if ( (eventSource.button.button & Sdl.SDL_BUTTON_LEFT) != 0 )
-						  mouseReturn  = (Mouse.MouseButtons) (mouseReturn -1);
-						if ( ((eventSource.button.button & Sdl.SDL_BUTTON_MIDDLE) != 0 ))
-						  mouseReturn  = (Mouse.MouseButtons)( mouseReturn - 2);
-						if ( ( (eventSource.button.button & Sdl.SDL_BUTTON_RIGHT) != 0 ))
-						  mouseReturn =  (Mouse.MouseButtons)( mouseReturn - 4 );
+						// SDL numbers its buttons (left 1, middle 2, right 3); they are not bits.
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_LEFT )
+						  mouseReturn  |= (Mouse.MouseButtons)(0x01);
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_MIDDLE )
+						  mouseReturn  |= (Mouse.MouseButtons)(0x02);
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_RIGHT )
+						  mouseReturn |= (Mouse.MouseButtons)(0x04);
 
 						Talnetec.Video.Mouse.MouseButtonDownEvent( this, 
 							new Talnetec.Video.Mouse.MouseButtonEventArgs( mouseReturn ) );
@@ -130,14 +131,14 @@ namespace Talnetec.Video
 
 					case Sdl.SDL_MOUSEBUTTONUP:
 					 
-						mouseReturn = (Mouse.MouseButtons)0x07;
+						mouseReturn = (Mouse.MouseButtons)0x00;
 
 
-						if ( (eventSource.button.button & Sdl.SDL_BUTTON_LEFT) != 0 )
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_LEFT )
 						  mouseReturn  |= (Mouse.MouseButtons)(0x01);
-						if ( (eventSource.button.button & Sdl.SDL_BUTTON_MIDDLE) != 0 )
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_MIDDLE )
 						  mouseReturn |= (Mouse.MouseButtons)(0x02);
-						if ( (eventSource.button.button & Sdl.SDL_BUTTON_RIGHT ) != 0 )
+						if ( eventSource.button.button == Sdl.SDL_BUTTON_RIGHT )
 						  mouseReturn |= (Mouse.MouseButtons)(0x04);
 
 						Talnetec.Video.Mouse.MouseButtonUpEvent( this,

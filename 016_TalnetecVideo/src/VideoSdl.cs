@@ -143,17 +143,17 @@ namespace Talnetec.Video
 				case Sdl.SDL_MOUSEBUTTONDOWN:
 					buttonsDown = 0;
 					if (eventStruct.button.button == Sdl.SDL_BUTTON_LEFT)
-						buttonsDown -= Mouse.MouseButtons.Left;
+						buttonsDown |= Mouse.MouseButtons.Left;
 					if (eventStruct.button.button == Sdl.SDL_BUTTON_MIDDLE)
-						buttonsDown -= Mouse.MouseButtons.Middle;
+						buttonsDown |= Mouse.MouseButtons.Middle;
 					if (eventStruct.button.button == Sdl.SDL_BUTTON_RIGHT)
-						buttonsDown -= Mouse.MouseButtons.Right;
+						buttonsDown |= Mouse.MouseButtons.Right;
 					Mouse.MouseButtonDownEvent(this, new Mouse.MouseButtonEventArgs(buttonsDown));
 					break;
 
 				// Mouse button up.
 				case Sdl.SDL_MOUSEBUTTONUP:
-					buttonsDown = Mouse.MouseButtons.Left | Mouse.MouseButtons.Middle | Mouse.MouseButtons.Right;
+					buttonsDown = 0;
 					if (eventStruct.button.button == Sdl.SDL_BUTTON_LEFT)
 						buttonsDown |= Mouse.MouseButtons.Left;
 					if (eventStruct.button.button == Sdl.SDL_BUTTON_MIDDLE)

@@ -259,10 +259,10 @@ namespace Talnetec.Video {
 					else k = Key.Comma;
 					break;
 				case Keys.Oemtilde:
-					// Without Shift this key is reported as Tilde and with Shift as Apostrophe,
-					// whose value in initKeys is '`'.
-					if(args.Shift) k = Key.Apostrophe;
-					else k = Key.Tilde;
+					// Without Shift this key is reported as Apostrophe, whose value in initKeys is
+					// '`', and with Shift as Tilde.
+					if(args.Shift) k = Key.Tilde;
+					else k = Key.Apostrophe;
 					break;
 
 				
@@ -357,9 +357,9 @@ namespace Talnetec.Video {
 			Mouse.MouseButtonEventArgs m = new Mouse.MouseButtonEventArgs();
 			m.Up = false;
 			// A positive Delta, meaning the wheel moved away from the user, is reported as
-			// ScrollDown. Only a down event is raised for the wheel, never an up event.
-			if(args.Delta > 0) m.Button = Mouse.MouseButtons.ScrollDown;
-			if(args.Delta < 0) m.Button = Mouse.MouseButtons.ScrollUp;
+			// ScrollUp. Only a down event is raised for the wheel, never an up event.
+			if(args.Delta > 0) m.Button = Mouse.MouseButtons.ScrollUp;
+			if(args.Delta < 0) m.Button = Mouse.MouseButtons.ScrollDown;
 			Mouse.MouseButtonDownEvent(this, m);
 		}
 		void onmousedown(object obj, MouseEventArgs args)

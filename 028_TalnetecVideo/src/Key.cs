@@ -163,9 +163,9 @@ namespace Talnetec.Video
         public static int Equals = (int)'=';
         public static int Plus = (int)'+';
         /// <summary>
-        /// UnderScore holds the code of '-', the same value as Hyphen, so both names compare equal.
+        /// UnderScore holds the code of '_', apart from Hyphen's '-'.
         /// </summary>
-        public static int UnderScore = (int)'-';
+        public static int UnderScore = (int)'_';
         public static int Exclamation = (int)'!';
         public static int ForwardSlash = (int)'/';
         public static int GreaterThan = (int)'>';

@@ -66,7 +66,7 @@ namespace Talnetec.Video
         {
             public MouseButtons Button;
             /// <summary>
-            /// Nothing shown sets Up; separate up and down events carry the direction.
+            /// Set on a release, so a handler on both events can tell them apart.
             /// </summary>
             public bool Up;
 

@@ -66,9 +66,7 @@ namespace Talnetec.Video {
                         break;
                     case Sdl.SDL_VIDEORESIZE:
                         Console.WriteLine("user wants to resize");
-                        // The size from the resize event is not read; the window is set again at
-                        // the current Width and Height.
-                        Resize(Width, Height);
+                        Resize(Event.resize.w, Event.resize.h);
                         break;
                     case Sdl.SDL_KEYDOWN:
                         if(Event.key.keysym.sym == Sdl.SDLK_ESCAPE){
@@ -79,34 +77,35 @@ namespace Talnetec.Video {
                     case Sdl.SDL_MOUSEMOTION:
                         // SDL reports y from the top of the window, so it is flipped to Height - y
                         // to match OpenGL's bottom-left origin, e.g. y=10 in a 600 high window
-                        // gives 590.
-                        Mouse.MouseMovementEvent(this, new Mouse.MouseMovementEventArgs(Event.motion.x, Height - Event.motion.y, Event.motion.xrel, Event.motion.yrel));
+                        // gives 590; the relative y turns with it.
+                        Mouse.MouseMovementEvent(this, new Mouse.MouseMovementEventArgs(Event.motion.x, Height - Event.motion.y, Event.motion.xrel, -Event.motion.yrel));
                         break;
                     case Sdl.SDL_MOUSEBUTTONDOWN:
+                        // SDL numbers its buttons (left 1, middle 2, right 3); they are not bits.
                         Buttons = 0;
-                        if((Event.button.button & Sdl.SDL_BUTTON_LEFT)!=0){
-                            Buttons -= (int)Mouse.MouseButtons.Left;
+                        if(Event.button.button == Sdl.SDL_BUTTON_LEFT){
+                            Buttons |= Mouse.MouseButtons.Left;
                         }
-                        if((Event.button.button & Sdl.SDL_BUTTON_MIDDLE)!=0){
-                            Buttons -= (int)Mouse.MouseButtons.Middle;
+                        if(Event.button.button == Sdl.SDL_BUTTON_MIDDLE){
+                            Buttons |= Mouse.MouseButtons.Middle;
                         }
-                        if((Event.button.button & Sdl.SDL_BUTTON_RIGHT)!=0){
-                            Buttons -= (int)Mouse.MouseButtons.Right;
+                        if(Event.button.button == Sdl.SDL_BUTTON_RIGHT){
+                            Buttons |= Mouse.MouseButtons.Right;
                         }
                         Mouse.MouseButtonDownEvent(this, new Mouse.MouseButtonEventArgs(Buttons));
                         break;
                     case Sdl.SDL_MOUSEBUTTONUP:
-                        Buttons = Mouse.MouseButtons.All;
-                        if((Event.button.button & Sdl.SDL_BUTTON_LEFT)!=0){
+                        Buttons = 0;
+                        if(Event.button.button == Sdl.SDL_BUTTON_LEFT){
                             Buttons |= Mouse.MouseButtons.Left;
                         }
-                        if((Event.button.button & Sdl.SDL_BUTTON_MIDDLE)!=0){
+                        if(Event.button.button == Sdl.SDL_BUTTON_MIDDLE){
                             Buttons |= Mouse.MouseButtons.Middle;
                         }
-                        if((Event.button.button & Sdl.SDL_BUTTON_RIGHT)!=0){
+                        if(Event.button.button == Sdl.SDL_BUTTON_RIGHT){
                             Buttons |= Mouse.MouseButtons.Right;
                         }
-                        Mouse.MouseButtonUpEvent(this, new Mouse.MouseButtonEventArgs(Buttons));
+                        Mouse.MouseButtonUpEvent(this, new Mouse.MouseButtonEventArgs(Buttons) { Up = true });
                         break;
                     default:
                         break;

@@ -219,7 +219,7 @@ public class VideoWin32 : Video {
 				keyval = args.Shift ? Key.LessThan : Key.Comma;
 				break;
 			case Keys.Oemtilde:
-				keyval = args.Shift ? Key.Apostrophe : Key.Tilde;
+				keyval = args.Shift ? Key.Tilde : Key.Apostrophe;
 				break;
 			case Keys.Back:
 			case Keys.Tab:
@@ -239,6 +239,7 @@ public class VideoWin32 : Video {
 			case Keys.Insert:
 			case Keys.Delete:
 			case Keys.LWin:
+			case Keys.RWin:
 			case Keys.NumPad0:
 			case Keys.NumPad1:
 			case Keys.NumPad2:
@@ -316,13 +317,13 @@ public class VideoWin32 : Video {
 	private void onmousewheel(object obj,MouseEventArgs args) {
 		Mouse.MouseButtonEventArgs buttonArgs = new Mouse.MouseButtonEventArgs();
 		buttonArgs.Up = false;
-		// A negative Delta (wheel toward the user) is sent as WheelUp, and a positive one as
+		// A positive Delta (wheel away from the user) is sent as WheelUp, and a negative one as
 		// WheelDown. A Delta of 0 leaves Button at its default value. Only a down event is sent
 		// for the wheel.
-		if(args.Delta < 0) {
+		if(args.Delta > 0) {
 			buttonArgs.Button = Mouse.MouseButtons.WheelUp;
 		}
-		if(args.Delta > 0) {
+		if(args.Delta < 0) {
 			buttonArgs.Button = Mouse.MouseButtons.WheelDown;
 		}
 		Mouse.MouseButtonDownEvent(this,buttonArgs);
