@@ -95,15 +95,15 @@ void main(void)
 		
 		public override object Draw(){
 			
-			// The viewport must match the 512x512 offscreen buffers while both passes run; line
-			// 145 restores the screen size before the final draw.
+			// The viewport must match the 512x512 offscreen buffers while both passes run; the
+			// screen size is restored before the final draw.
 			Gl.glViewport(0,0,renderBuffer.Width,renderBuffer.Height);
 			// The offscreen passes replace what is in the buffers; blending is for the final draw.
 			Gl.glDisable(Gl.GL_BLEND);
 
 			// Variable 0 of the radius expression is fed the timer, so the blur amount follows
 			// time.
-			radius.SetVar((int)0, timer);
+			radius.SetVar(0, timer);
 			radius.Calculate();
 			
 			switch(this.type){
@@ -129,9 +129,7 @@ void main(void)
 			
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
-			Texture t;
-			t = texture;
-			        
+
 			shader.Bind();
 
 			// Each of the 16 kernel offsets is scaled by the blur map's red and green channels
@@ -146,7 +144,7 @@ void main(void)
 			// Two passes with the same shader: the source is blurred into renderBuffer, then that
 			// result is blurred again into renderBuffer2, so the spread compounds.
 			renderBuffer.BindFBO();
-			t.Bind(0);
+			texture.Bind(0);
 			Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
 			DrawQuad();
 			Texture.UnBindFBO();
