@@ -156,8 +156,8 @@ namespace Talnetec.Effects
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 
-			/// highlights extraction
-			Texture _tex;
+			// highlights extraction
+			Texture input;
 
 			if (highlightOn != 0) {
 				// output = 0  input = texture
@@ -175,10 +175,10 @@ namespace Talnetec.Effects
 
 				// The highlight pass reuses renderBuffer2. That is fine because the first blur
 				// pass reads it into renderBuffer before pass two overwrites it. Keep this order.
-				_tex = renderBuffer2;
+				input = renderBuffer2;
 
 			} else {
-				_tex = texture;
+				input = texture;
 			}
 			///////////////////
 
@@ -190,25 +190,25 @@ namespace Talnetec.Effects
 			// kernel × bf × scale in texture coordinates. For example, with bf = 0.002 the first
 			// pass reaches up to ±0.016, about 8 texels on a 512-wide buffer.
 			shader.SetUniform("scale", 8f);
-			// --- rd buffer 1 << input = _tex
+			// --- rd buffer 1 << input
 			renderBuffer.BindFBO();
-				_tex.Bind(0);
+				input.Bind(0);
 				DrawQuad();
 			Texture.UnBindFBO();
 
 			shader.SetUniform("scale", 4f);
 			// --- rd buffer 2 << input = rd buffer 1
 			renderBuffer2.BindFBO();
-				_tex = renderBuffer;
-				_tex.Bind(0);
+				input = renderBuffer;
+				input.Bind(0);
 				DrawQuad();
 			Texture.UnBindFBO();
 
 			renderBuffer.BindFBO();
 				shader.SetUniform("scale", 1f);
 				// --- rd buffer 1 << input = rd buffer 2
-				_tex = renderBuffer2;
-				_tex.Bind(0);
+				input = renderBuffer2;
+				input.Bind(0);
 				DrawQuad();
 			Texture.UnBindFBO();
 
@@ -218,7 +218,7 @@ namespace Talnetec.Effects
 
 			if (highlightOn != 0) {
 				addShader.Bind();
-				addShader.SetUniform("texture0", 0);
+				addShader.SetUniform("Texture0", 0);
 				texture.Bind(0);
 				DrawQuad();
 				// The original is drawn opaque first. The blurred glow is then added on top with
@@ -233,7 +233,7 @@ namespace Talnetec.Effects
 				DrawQuad();
 			} else {
 				addShader.Bind();
-				addShader.SetUniform("texture0", 0);
+				addShader.SetUniform("Texture0", 0);
 				renderBuffer.Bind(0);
 				DrawQuad ();
 			}
