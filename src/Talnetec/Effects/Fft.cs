@@ -25,8 +25,8 @@ namespace Talnetec.Effects
 
 		/* private member */
 
-		float[] b     = new float[1024];
-		float[] b2    = new float[1024];
+		float[] spectrum     = new float[1024];
+		float[] spectrumPeak = new float[1024];
 
 		private bool enable;
 
@@ -104,7 +104,7 @@ namespace Talnetec.Effects
 			for	(int j = 0; j < data.Length; j++)
 			{
 				// The wave is centred at 0.25, in the upper box.
-				Gl.glVertex2d ((double)j / (double)data.Length, 0.25 + data[j].Re * 0.25);
+				Gl.glVertex2d ((double)j / data.Length, 0.25 + data[j].Re * 0.25);
 			}
 
 			Gl.glEnd ();
@@ -112,17 +112,17 @@ namespace Talnetec.Effects
 			// spectrum analyzer
 			Fourier.FFT (data, data.Length, FourierDirection.Forward);
 			// Reads 1024 bins, so Music.Input.Buffer.Length must be at least 1024.
-			for	(int j = 0;j < b.Length; j++)
+			for	(int j = 0;j < spectrum.Length; j++)
 			{ 
-				b[j] = (float)(data[j].Im * data[j].Im + data[j].Re * data[j].Re);					
-				b[j]=(float)Math.Sqrt(b[j]);
+				spectrum[j] = (float)(data[j].Im * data[j].Im + data[j].Re * data[j].Re);					
+				spectrum[j]=(float)Math.Sqrt(spectrum[j]);
 
 				// Magnitudes at or below 1 become 0, so the log is never negative; a magnitude of
 				// about 54.6 maps to 1.
-				if (b[j] > 1f) b[j] = (float)(Math.Log(b[j])/4);
-				else b[j] = 0;
-				if (b[j] > b2[j]) b2[j] = b[j];
-				else b2[j]-=0.0005f;
+				if (spectrum[j] > 1f) spectrum[j] = (float)(Math.Log(spectrum[j])/4);
+				else spectrum[j] = 0;
+				if (spectrum[j] > spectrumPeak[j]) spectrumPeak[j] = spectrum[j];
+				else spectrumPeak[j]-=0.0005f;
 			}
 
 			for (int i= 0; i < band.Length; i++)
@@ -131,7 +131,7 @@ namespace Talnetec.Effects
 				// Band edges are doubled to index bins, so the 33 edges give 32 bands and the last
 				// band ends below bin 1022.
 				for (int x= xscale512[i] << 1; x < xscale512[i + 1] << 1; x++)
-					max = Math.Max(max, b[x]);
+					max = Math.Max(max, spectrum[x]);
 
 				band[i] = max;
 					
@@ -147,7 +147,7 @@ namespace Talnetec.Effects
 			for (int i = 0; i < band.Length; i++)
 			{
 				 Gl.glColor3f (0.5f, 0.0f, 0.5f);
-				 double x = (double)i / (double)band.Length;
+				 double x = (double)i / band.Length;
 				 // Because Y is flipped, bars grow upward from the bottom edge at 1.0.
 				 double height = (1.0 - (band[i] * 0.25));
 				 double bandsize = 0.02;
@@ -171,9 +171,9 @@ namespace Talnetec.Effects
 			Gl.glBegin (Gl.GL_LINE_STRIP);
 			Gl.glColor3f (0.0f, 0.0f, 1.0f);
 
-			for (int i = 0; i < b.Length; i++)
+			for (int i = 0; i < spectrum.Length; i++)
 			{
-				 Gl.glVertex2d ((double)i / (double)b.Length, (1.0 - b[i] * 0.25));
+				 Gl.glVertex2d ((double)i / spectrum.Length, (1.0 - spectrum[i] * 0.25));
 			}
 			
 			Gl.glEnd ();
