@@ -94,8 +94,8 @@ namespace Talnetec.Effects {
 
 			// Set uniforms //
 			shader.SetUniform("blurPasses", iPasses);
-			shader.SetUniform("blurRadius", (float)fRadius);
-			shader.SetUniform("distortRadius", (float)fDistort);
+			shader.SetUniform("blurRadius", fRadius);
+			shader.SetUniform("distortRadius", fDistort);
 
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
