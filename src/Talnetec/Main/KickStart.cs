@@ -17,7 +17,7 @@ namespace Talnetec.Main {
 	public sealed class KickStart {
 		public static Texture Background;
 		public static Texture Spinner;
-		public static DateTime t2=DateTime.Now;
+		public static DateTime lastProgressDraw=DateTime.Now;
 
 		public static bool loadingFinished = false;
 		public static float Progress = 0;
@@ -26,8 +26,8 @@ namespace Talnetec.Main {
 		/// progress. Redraws at most every 0.06 s, but Progress increments on every call.
 		/// </summary>
 		public static void DrawProgressIndicator(object sender, WroteEventArgs e) {
-			if (DateTime.Now - t2 > TimeSpan.FromSeconds (0.06)) {
-				t2 = DateTime.Now;
+			if (DateTime.Now - lastProgressDraw > TimeSpan.FromSeconds (0.06)) {
+				lastProgressDraw = DateTime.Now;
 				Shader.UnBind ();
 				OpenGl.glPushAttrib (-1);
 				OpenGl.glPushMatrix ();
@@ -99,7 +99,7 @@ namespace Talnetec.Main {
 		/// </summary>
 		public static void GetConfig(string filename)	{
 			string dir="launchers"+Path.DirectorySeparatorChar;
-			string[] filenames=(string[])Directory.GetFiles(dir,"*.dll");
+			string[] filenames=Directory.GetFiles(dir,"*.dll");
 			if (filename!="") {
 				filenames=new string[]{
 					filename
@@ -181,7 +181,7 @@ namespace Talnetec.Main {
 			KeyBoard.KeyDown += new KeyBoard.KeyEventHandler(toggleWidget);
 
 
-			// Stores the number of log lines seen, presumably as the next run's Progresscount for
+			// Stores the number of log lines seen, as the next run's Progresscount for
 			// bar scaling.
 			Configuration.UpdateLinesPrinted ("configuration.xml", (int)Progress);
 			Console.WriteLine ("line written: "+Progress);

@@ -26,8 +26,8 @@ public sealed class EffectManager
 		if(effect==null){ return null; }
 		// Timer runs 0 to 1 across the effect's span: 2 s into a 10 s effect gives 0.2. Start
 		// equal to Stop divides by zero ticks.
-		TimeSpan c = Core.Music.Pos-effect.Start;
-		effect.SetParam("timer",(float)c.Ticks/
+		TimeSpan elapsed = Core.Music.Pos-effect.Start;
+		effect.SetParam("timer",(float)elapsed.Ticks/
 			(float)((effect.Stop-effect.Start).Ticks));
 		return effect.Draw();
 	}
@@ -38,7 +38,7 @@ public sealed class EffectManager
 		// The first copy samples the current framebuffer, which the quad below then draws back
 		// full-screen before the second copy.
 		Gl.glCopyTexImage2D(Gl.GL_TEXTURE_2D, 
-		(int) 0, //mipmap  level
+		0, //mipmap  level
 		Gl.GL_RGBA, //format on the gpu
 		0, //origin X
 		0, //origin Y
@@ -55,7 +55,7 @@ public sealed class EffectManager
 		Gl.glEnd();
 		Gl.glFlush();
 		Gl.glCopyTexImage2D(Gl.GL_TEXTURE_2D, 
-			(int) 0, //mipmap  level
+			0, //mipmap  level
 			Gl.GL_RGBA, //format on the gpu
 			0, //origin X
 			0, //origin Y
@@ -76,24 +76,21 @@ public sealed class EffectManager
 		}
 		frameCounter++;
 		
-		TimeSpan seekpos = time;
-		
-
-		Core.Video.Title = seekpos.ToString()+"  "+fps;
+		Core.Video.Title = time.ToString()+"  "+fps;
 		// Effects are grouped by target texture, so every texture pass is drawn before any
 		// on-screen effect can sample it.
 		Dictionary<Talnetec.Glue.Texture, List<Talnetec.Glue.Effect>> renderables = new Dictionary<Talnetec.Glue.Texture, List<Talnetec.Glue.Effect>>();
 		List<Talnetec.Glue.Effect> terminalRenderables = new List<Talnetec.Glue.Effect>();
-		foreach(Talnetec.Glue.Effect b  in Effects){
+		foreach(Talnetec.Glue.Effect effect in Effects){
 			
-			if(!b.Visable(seekpos))continue;
-			if(b.RenderTarget!=null){	
-				if(!renderables.ContainsKey(b.RenderTarget)){
-					renderables[b.RenderTarget] = new List<Talnetec.Glue.Effect>();
+			if(!effect.Visable(time))continue;
+			if(effect.RenderTarget!=null){	
+				if(!renderables.ContainsKey(effect.RenderTarget)){
+					renderables[effect.RenderTarget] = new List<Talnetec.Glue.Effect>();
 				}
-				renderables[b.RenderTarget].Add(b);
+				renderables[effect.RenderTarget].Add(effect);
 			}else{
-				terminalRenderables.Add(b);
+				terminalRenderables.Add(effect);
 			}
 		}
 		foreach(Talnetec.Glue.Texture t in renderables.Keys){
@@ -104,11 +101,11 @@ public sealed class EffectManager
 			}
 			Gl.glViewport(0, 0, t.Width, t.Height);
 			Gl.glClear(Gl.GL_COLOR_BUFFER_BIT|Gl.GL_DEPTH_BUFFER_BIT);
-			foreach(Talnetec.Glue.Effect g in renderables[t]){
+			foreach(Talnetec.Glue.Effect effect in renderables[t]){
 				// Attributes are pushed around each effect so state one effect sets does not leak
 				// into the next.
 				Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
-				Draw(g);
+				Draw(effect);
 				Gl.glPopAttrib();
 			}
 			// if not using FBO, we copy to an image,
@@ -123,10 +120,10 @@ public sealed class EffectManager
 		}
 		Gl.glViewport(0, 0, Core.Video.Width, Core.Video.Height);
 		Gl.glClear(Gl.GL_COLOR_BUFFER_BIT|Gl.GL_DEPTH_BUFFER_BIT);
-		foreach(Talnetec.Glue.Effect g in terminalRenderables)
+		foreach(Talnetec.Glue.Effect effect in terminalRenderables)
 		{
 			Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
-			Draw(g);
+			Draw(effect);
 			Gl.glPopAttrib();		
 		}
 	}

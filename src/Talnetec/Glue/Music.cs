@@ -18,7 +18,7 @@ public class Music
 	*/
 
 	private Exocortex.DSP.Complex[] data;
-	private float[] b;
+	private float[] spectrum;
 	/// <summary>
 	/// Band edges for 32 bars, 33 entries; bar i spans bins xscale512[i]*2 up to xscale512[i+1]*2.
 	/// </summary>
@@ -55,7 +55,7 @@ public class Music
 	public Music()
 	{
 		
-		this.b = new float[1024];
+		this.spectrum = new float[1024];
 
 		input = new OggStream();
 		Input = input;
@@ -96,13 +96,13 @@ public class Music
 		}
 		
 		Exocortex.DSP.Fourier.FFT(data, data.Length, Exocortex.DSP.FourierDirection.Forward);
-		for (int i = 0; i < this.b.Length; i++) {
-            this.b[i] = (float)Math.Sqrt(data[i].Im * data[i].Im + data[i].Re * data[i].Re);
-			if (this.b[i] > 1.0) {
+		for (int i = 0; i < this.spectrum.Length; i++) {
+            this.spectrum[i] = (float)Math.Sqrt(data[i].Im * data[i].Im + data[i].Re * data[i].Re);
+			if (this.spectrum[i] > 1.0) {
 				// Magnitudes up to 1 become 0, and larger ones are log-compressed: e^4 maps to 1.
-				this.b[i] = (float)Math.Log(this.b[i])/4;
+				this.spectrum[i] = (float)Math.Log(this.spectrum[i])/4;
             } else {
-                this.b[i] = 0;
+                this.spectrum[i] = 0;
             }
         }
 		
@@ -113,7 +113,7 @@ public class Music
 				// Only the lower half of the FFT output is used, since the upper half mirrors it
 				// for real input.
 				if (j < data.Length/2)
-					top = Math.Max(top, b[j]);
+					top = Math.Max(top, spectrum[j]);
 			}
 			// Exponential smoothing: 80% previous value, 20% the new peak.
 			fftBars[i] = ((float)fftBars[i])*.8f + top*.2f;
