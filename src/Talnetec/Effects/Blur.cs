@@ -21,13 +21,13 @@ namespace Talnetec.Effects {
 
       texture.Bind();
 
-      int[] mWidth = new int[1], mHeight = new int[1];
+      int[] width = new int[1], height = new int[1];
 
-      Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_WIDTH, mWidth);
-      Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_HEIGHT, mHeight);
+      Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_WIDTH, width);
+      Tao.OpenGl.Gl.glGetTexLevelParameteriv(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_TEXTURE_HEIGHT, height);
 
       // The buffer grows to hold the whole texture.
-      if (data.Length < mWidth[0] * mHeight[0]) data = new uint[mWidth[0] * mHeight[0]];
+      if (data.Length < width[0] * height[0]) data = new uint[width[0] * height[0]];
 
       Tao.OpenGl.Gl.glGetTexImage(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_RGBA, Tao.OpenGl.Gl.GL_UNSIGNED_INT_8_8_8_8, data);
 
@@ -36,19 +36,19 @@ namespace Talnetec.Effects {
 
 
       // Starts at the first pixel of row 1; row 0 and column 0 have no upper or left neighbour.
-      int pos = mWidth[0];
-      for (int i = 1; i < mHeight[0]; i++) {
-        for (int j = 1; j < mWidth[0]; j++) {
+      int pos = width[0];
+      for (int i = 1; i < height[0]; i++) {
+        for (int j = 1; j < width[0]; j++) {
           pos++;
           // Masking every other byte leaves two channels in one uint with eight spare bits between
           // them, so one multiply blends both at once.
           uint rgba1X = data[pos-1] & 0x00FF00FF;
           uint rgba2X = data[pos] & 0x00FF00FF;
-          uint rgba3X = data[pos-mWidth[0]] & 0x00FF00FF;
+          uint rgba3X = data[pos-width[0]] & 0x00FF00FF;
 
           uint rgba1Y = (data[pos-1] & 0xFF00FF00) >> 8;
           uint rgba2Y = (data[pos] & 0xFF00FF00) >> 8;
-          uint rgba3Y = (data[pos-mWidth[0]] & 0xFF00FF00) >> 8;
+          uint rgba3Y = (data[pos-width[0]] & 0xFF00FF00) >> 8;
 
 
           // The weight is X/256 toward the left neighbour: X=128 moves each channel halfway, X=0
@@ -68,7 +68,7 @@ namespace Talnetec.Effects {
       }
 
 
-      Tao.OpenGl.Gl.glTexImage2D(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_RGBA, mWidth[0], mHeight[0], 0, Tao.OpenGl.Gl.GL_RGBA, Tao.OpenGl.Gl.GL_UNSIGNED_INT_8_8_8_8, data);
+      Tao.OpenGl.Gl.glTexImage2D(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0, Tao.OpenGl.Gl.GL_RGBA, width[0], height[0], 0, Tao.OpenGl.Gl.GL_RGBA, Tao.OpenGl.Gl.GL_UNSIGNED_INT_8_8_8_8, data);
 
       return 0;
 
