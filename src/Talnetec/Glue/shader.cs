@@ -18,11 +18,11 @@ namespace Talnetec.Glue
 		/* handles */
 		private int handle_vert=-1;
 		private int handle_frag=-1;
-		private int p=-1;
+		private int program=-1;
 
 		public Shader()
 		{
-			p = Gl.glCreateProgram();
+			program = Gl.glCreateProgram();
 		}
 
 		public Shader( string name) : this( )
@@ -32,14 +32,14 @@ namespace Talnetec.Glue
 
 		public void Build()
 		{
-			Gl.glAttachShader( p, handle_vert );
-			Gl.glAttachShader( p, handle_frag );
+			Gl.glAttachShader( program, handle_vert );
+			Gl.glAttachShader( program, handle_frag );
 
-			Gl.glLinkProgram( p );
+			Gl.glLinkProgram( program );
 
 			int[] link_ok = {0};
-			Gl.glGetProgramiv( p, Gl.GL_LINK_STATUS, link_ok );
-			PrintProgramLog( p );
+			Gl.glGetProgramiv( program, Gl.GL_LINK_STATUS, link_ok );
+			PrintProgramLog( program );
 
 			if( link_ok[0]==0 )
 			{
@@ -49,26 +49,26 @@ namespace Talnetec.Glue
 
 		public void SetUniform( string name, float value )
 		{
-			 int u = Gl.glGetUniformLocation( p, name );
+			 int u = Gl.glGetUniformLocation( program, name );
 			 Gl.glUniform1f( u, value );
 		}
 
 		public void SetUniform( string name, float[] values )
 		{
-			 int u = Gl.glGetUniformLocation( p, name );
+			 int u = Gl.glGetUniformLocation( program, name );
 			 Gl.glUniform4f( u, values[0], values[1], values[2], values[3] );
 		}
 
 
 		public void SetUniform( string name, int value )
 		{
-			 int u = Gl.glGetUniformLocation( p, name );
+			 int u = Gl.glGetUniformLocation( program, name );
 			 Gl.glUniform1i( u, value );
 		}
 
 		public int GetUniform( string name )
 		{
-	 		int u = Gl.glGetUniformLocation( p, name );
+	 		int u = Gl.glGetUniformLocation( program, name );
 	 		if( u == -1 )
 	 		{
 				throw new Error("error getting uniform id : "+name);
@@ -79,7 +79,7 @@ namespace Talnetec.Glue
 
 		public void Bind()
 		{
-			Gl.glUseProgram( p );
+			Gl.glUseProgram( program );
 		}
 
 		public static void UnBind()
@@ -223,10 +223,10 @@ namespace Talnetec.Glue
 
 		public void DeleteProgram()
 		{
-			if( p != -1 )
+			if( program != -1 )
 			{
-				Gl.glDeleteProgram( p );
-				p = -1;
+				Gl.glDeleteProgram( program );
+				program = -1;
 			}
 	
 			if( handle_vert != -1 )

@@ -260,9 +260,8 @@ namespace Talnetec.Glue {
                 bitmap = new Bitmap(original,size);
                 original.Dispose();
             }
-            Size s = size;
-            Width = s.Width;
-            Height = s.Height;
+            Width = size.Width;
+            Height = size.Height;
             Rectangle rectangle = new Rectangle(0,0,Width,Height);
 
             

@@ -115,18 +115,18 @@ namespace Talnetec.Glue
 			}
 		}
 
-		public Effect LoadEffect( XmlNode nodeList )
+		public Effect LoadEffect( XmlNode effectNode )
 		{
-			Effect ef = effectManager.CreateEffect(nodeList.Attributes.GetNamedItem("type").InnerText);
-			ef.Name = nodeList.Attributes.GetNamedItem("name").InnerText;
+			Effect ef = effectManager.CreateEffect(effectNode.Attributes.GetNamedItem("type").InnerText);
+			ef.Name = effectNode.Attributes.GetNamedItem("name").InnerText;
 
 			console.WriteLine("loading effect :" + ef.Name );
 
 			/* stuff common for all effects */
-			ef.Start = TimeSpan.FromSeconds(System.Convert.ToSingle(nodeList.Attributes.GetNamedItem("start").InnerText));
-			ef.Stop = TimeSpan.FromSeconds(System.Convert.ToSingle(nodeList.Attributes.GetNamedItem("stop").InnerText));
+			ef.Start = TimeSpan.FromSeconds(System.Convert.ToSingle(effectNode.Attributes.GetNamedItem("start").InnerText));
+			ef.Stop = TimeSpan.FromSeconds(System.Convert.ToSingle(effectNode.Attributes.GetNamedItem("stop").InnerText));
 
-			foreach (XmlNode node in nodeList.ChildNodes)
+			foreach (XmlNode node in effectNode.ChildNodes)
 			{
 				console.WriteLine("doing script node : " + node.Name);
 				switch( node.Name )

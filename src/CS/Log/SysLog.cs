@@ -20,7 +20,7 @@ namespace CS.Log
 		/// </summary>
 		string machine = System.Net.Dns.GetHostName() + " ";
 		public string SysLogReceiver = "203.0.113.10";
-		Facility facilitiyId=Facility.Local0;
+		Facility facilityId=Facility.Local0;
 
         public SysLog()
         {
@@ -45,7 +45,7 @@ namespace CS.Log
 			UdpClient udpc = new UdpClient( SysLogReceiver, 514 );
 			// Syslog priority is facility times eight plus severity; Local0 (16) with
 			// Informational (6) gives 134.
-			int priority = ((int)(facilitiyId) * 8) + (int) severity;
+			int priority = ((int)(facilityId) * 8) + (int) severity;
 			// Gives a header such as "<134>Jan 05 13:04:05 host  app[42]: text".
 			string formatString ="<{0}>{1} {2} {3}[{4}]: {5}";
 
