@@ -111,11 +111,11 @@ namespace Talnetec.Effects
 			}
 	
 			shader.Bind();
-			shader.SetUniform("time",(float)timer);
-			shader.SetUniform("veel", (float)veel.Calculate());
-			shader.SetUniform("amplitude",(float)amplitude.Calculate());
-			shader.SetUniform("speed",(float)speed.Calculate());
-			shader.SetUniform("zoom",(float)zoom.Calculate());
+			shader.SetUniform("time",timer);
+			shader.SetUniform("veel", veel.Calculate());
+			shader.SetUniform("amplitude",amplitude.Calculate());
+			shader.SetUniform("speed",speed.Calculate());
+			shader.SetUniform("zoom",zoom.Calculate());
 
 			Gl.glPushMatrix();
 				Gl.glLoadIdentity();
