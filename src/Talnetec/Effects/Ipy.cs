@@ -21,7 +21,7 @@ namespace Talnetec.Effects
 		
 		PythonEngine engine;
 		ClrModule clr;
-        CompiledCode cc;
+        CompiledCode code;
 		bool stopped;
 
 		#endregion
@@ -54,11 +54,11 @@ namespace Talnetec.Effects
 		{
 			// Plain concatenation, so rootDirectory must end with a separator or the name runs
 			// together.
-			string fn = Configuration.DataDir + rootDirectory + filename;
-			Console.WriteLine("ipy filename " + fn);
+			string path = Configuration.DataDir + rootDirectory + filename;
+			Console.WriteLine("ipy filename " + path);
 			
 			try {
-				cc = engine.CompileFile(fn);
+				code = engine.CompileFile(path);
 			} catch (Exception e) {
 				Console.WriteLine("Stopping execution of [" + Name + "] due to an exception");
 				Console.WriteLine("------------------------------------------------------- ");
@@ -71,13 +71,13 @@ namespace Talnetec.Effects
 
 		public override object Draw()
 		{
-			// A failed compile leaves cc null, so this check also keeps Execute off a null
+			// A failed compile leaves code null, so this check also keeps Execute off a null
 			// reference.
 			if (stopped)
 				return null;
 			
 			try {
-				cc.Execute();
+				code.Execute();
 			} catch (Exception e) {
 				Console.WriteLine("Stopping execution of [" + Name + "] due to an exception");
 				Console.WriteLine("------------------------------------------------------- ");
