@@ -64,8 +64,8 @@ namespace Talnetec.Glue
 				return;
 			// Sized before the loop, so Channels must be set before the first unpause; 2 channels
 			// gives 16384 samples.
-			int bufferlenght = 8192 * channels;
-			short[] buffer = new short[bufferlenght];
+			int bufferLength = 8192 * channels;
+			short[] buffer = new short[bufferLength];
 			while (running)
 			{
 				if (halted)
