@@ -18,7 +18,7 @@ namespace Talnetec.Mesh.Loader
     public class SaxLoader
     {
         /// <summary>
-        /// Maps cameras to a string.
+        /// Maps cameras to the name of their look-at target.
         /// </summary>
         /// <remarks>
         /// I don't know what method the sax2 format uses for referencing
@@ -40,7 +40,7 @@ namespace Talnetec.Mesh.Loader
         /// <summary>
         /// Load an XML scene of version 12
         /// </summary>
-        public Scene Load(string fn)
+        public Scene Load(string fileName)
         {
             // Every matrix and camera position read from the file is multiplied by this to move it
             // into OpenGL axes.
@@ -55,9 +55,9 @@ namespace Talnetec.Mesh.Loader
             settings.IgnoreComments = true;
             // The data directory is joined in front of the file name, so it must end with a path
             // separator.
-            Stream infile = new System.IO.FileStream(DataDir + fn, FileMode.Open);
+            Stream infile = new System.IO.FileStream(DataDir + fileName, FileMode.Open);
 
-            String extension = Path.GetExtension(fn);
+            String extension = Path.GetExtension(fileName);
             XmlReader reader;
             switch (extension)
             {
