@@ -99,42 +99,42 @@ namespace Talnetec.Effects
 		{
 			// Images are picked by position from texture1 up, so they must be set without gaps;
 			// with none set, tindex becomes NaN and getTexture throws.
-			float numtexts = 0;
+			float textureCount = 0;
 			if (this.texture1 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture2 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture3 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture4 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture5 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture6 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture7 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture8 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			if (this.texture9 != null)
 			{
-				numtexts++;
+				textureCount++;
 			}
 			
 			// The timer goes in as variable 0 before Calculate, so the formula always sees this
@@ -149,12 +149,12 @@ namespace Talnetec.Effects
 			// The formula result is scaled by the image count, so it covers one full pass through
 			// the images per unit; Abs and the modulo keep it in [0, count). Example: three images
 			// and 1.5 gives tindex 1.5, which shows texture2.
-			double tindex = Math.Abs(this.index.Calculate() * numtexts);
-			tindex = tindex % numtexts;
-			double this_i_index = Math.Floor(tindex);
+			double tindex = Math.Abs(this.index.Calculate() * textureCount);
+			tindex = tindex % textureCount;
+			double currentIndex = Math.Floor(tindex);
 
-			Texture t = getTexture(this_i_index+1);
-			t.Bind();
+			Texture current = getTexture(currentIndex+1);
+			current.Bind();
 			Gl.glColor4d(1,1,1,1);
 			drawSquare();
 			switch (this.transition)
@@ -167,9 +167,9 @@ namespace Talnetec.Effects
 					Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
 					// The next image wraps back to texture1 after the last one. Example: three
 					// images and tindex 2.4 give 1.
-					double oi2 = Math.Floor((tindex+1)%numtexts)+1;
-					Texture t2 = getTexture(oi2);
-					t2.Bind();
+					double nextIndex = Math.Floor((tindex+1)%textureCount)+1;
+					Texture next = getTexture(nextIndex);
+					next.Bind();
 					// Alpha depends only on the fractional part of tindex. Example: 1.5 gives 0.5.
 					Gl.glColor4d(1,1,1,tindex - (Math.Floor(tindex)));
 					drawSquare();
