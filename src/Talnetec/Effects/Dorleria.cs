@@ -42,23 +42,23 @@ namespace Talnetec.Effects
 
             // The cache key joins Configuration.DataDir, rootDirectory and filename, while texture
             // paths use rootDirectory alone as their prefix.
-            string fn = Configuration.DataDir + rootDirectory + filename;
-            Console.Write("dorleria filename " + fn);
-            DorleriaLoader ld = new DorleriaLoader();
-            ld.DataDir = rootDirectory;
-            bool cached = Manager<Scene3d>.ContainsKey(fn);
+            string path = Configuration.DataDir + rootDirectory + filename;
+            Console.Write("dorleria filename " + path);
+            DorleriaLoader loader = new DorleriaLoader();
+            loader.DataDir = rootDirectory;
+            bool cached = Manager<Scene3d>.ContainsKey(path);
             if (cached)
             {
-                scene3d = Manager<Scene3d>.Get(fn);
+                scene3d = Manager<Scene3d>.Get(path);
                 Console.WriteLine(" Cached");
             }
             else
             {
-                scene3d = ld.Load(fn);
+                scene3d = loader.Load(path);
                 // A short file gives no scene, and nothing is cached for it.
                 if (scene3d == null)
-                    throw new Error(fn + " holds no complete scene");
-                Manager<Scene3d>.Add(fn, scene3d);
+                    throw new Error(path + " holds no complete scene");
+                Manager<Scene3d>.Add(path, scene3d);
                 Console.WriteLine(" Not Cached");
             }
         }
