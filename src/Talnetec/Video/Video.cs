@@ -14,7 +14,7 @@ namespace Talnetec.Video
         /// <summary>
         /// Size of the ring buffer of frame-rate samples drawn by drawGraph.
         /// </summary>
-        private static readonly int samplereso = 1000;
+        private static readonly int sampleCount = 1000;
         public bool Quit;
         public readonly float fps;
 
@@ -73,8 +73,8 @@ namespace Talnetec.Video
 
 
 
-        private float[] times = new float[samplereso];
-        private float fps2 = -1f;
+        private float[] times = new float[sampleCount];
+        private float lastFps = -1f;
 
         private bool fullScreen;
         public bool FullScreen
@@ -108,7 +108,7 @@ namespace Talnetec.Video
         {
             get
             {
-                return fps2;
+                return lastFps;
             }
         }
 
@@ -292,21 +292,21 @@ namespace Talnetec.Video
         private int timeUpdateNr = 0;
         /// <summary>
         /// Call once per frame. Frame time is in milliseconds, for example 16.7 ms gives 60 fps.
-        /// Roughly every 25 ms one sample is stored in the ring buffer, wrapping at samplereso.
+        /// Roughly every 25 ms one sample is stored in the ring buffer, wrapping at sampleCount.
         /// </summary>
         protected void updateTimes()
         {
             float frameTime =
-                ((float) lastTime.ElapsedTicks)/((float) Stopwatch.Frequency)*1000;
+                ((float) lastTime.ElapsedTicks)/Stopwatch.Frequency*1000;
             updateTime += frameTime;
             // Skips a zero frame time to avoid dividing by zero, leaving the previous fps.
             if (frameTime != 0)
             {
-                fps2 = 1000f/frameTime;
+                lastFps = 1000f/frameTime;
             }
             if (updateTime > 25)
             {
-                times[timeUpdateNr%samplereso] = fps2;
+                times[timeUpdateNr%sampleCount] = lastFps;
                 timeUpdateNr++;
                 updateTime = 0;
             }
@@ -368,7 +368,7 @@ namespace Talnetec.Video
             // graphnen
             double x = 0;
             // 1000 samples span 10 units of width, so dx is 0.01.
-            double dx = 10d / samplereso;
+            double dx = 10d / sampleCount;
 
             Gl.glBegin(Gl.GL_LINE_STRIP);
             Gl.glColor3d(0.3, 0.3, 1);
