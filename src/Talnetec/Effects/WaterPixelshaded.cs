@@ -102,7 +102,7 @@ void main(void)
                     throw new Error("you can't do :" + type);
             }
             shader.Bind();
-            shader.SetUniform("radius", (float)Radius.Calculate());
+            shader.SetUniform("radius", Radius.Calculate());
             shader.SetUniform("steps", Steps);
 
             // The image goes on unit 0 and the direction map on unit 1, matching the sampler
