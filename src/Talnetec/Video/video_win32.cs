@@ -87,14 +87,14 @@ public class VideoWin32 : Video {
 
 	private int lastx,lasty;
 	private Form form;
-	private MyGlControl glc;
+	private MyGlControl glControl;
 	private int oldWidth,oldHeight;
 	private DEVMODE devmode;
 
 
 	public VideoWin32() : base() {
 		form = new Form();
-		glc = new MyGlControl();
+		glControl = new MyGlControl();
 		devmode = new DEVMODE();
 		devmode.dmDeviceName = new String(new char[32]);
 		devmode.dmFormName = new String(new char[32]);
@@ -294,7 +294,7 @@ public class VideoWin32 : Video {
 
 	private void onresize(object obj,EventArgs args) {
 		// The control fills the form because of DockStyle.Fill, so its size is the drawable area.
-		this.Resize((int)glc.Width,(int)glc.Height);
+		this.Resize((int)glControl.Width,(int)glControl.Height);
 	}
 
 	private void onmouseup(object obj,MouseEventArgs args) {
@@ -357,10 +357,10 @@ public class VideoWin32 : Video {
 	public override void Init() {
 				Console.WriteLine("videowin32 init called");
 				form.SuspendLayout();
-				glc.Location = new System.Drawing.Point(0, 0);
-				glc.Dock = System.Windows.Forms.DockStyle.Fill;
-				glc.Visible=true;
-				form.Controls.Add(this.glc);
+				glControl.Location = new System.Drawing.Point(0, 0);
+				glControl.Dock = System.Windows.Forms.DockStyle.Fill;
+				glControl.Visible=true;
+				form.Controls.Add(this.glControl);
 				form.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 				form.ClientSize = new System.Drawing.Size(this.Width, this.Height);
 				form.Name = "Talnetec";
@@ -370,15 +370,15 @@ public class VideoWin32 : Video {
 				// Handlers are attached in Init rather than in the constructor. initKeys runs
 				// before any key event can arrive, because the switch in onkeydown compares
 				// against Key values.
-				glc.CmdKey += new MyGlControl.KeyDelegate(this.onkeydown);
-				glc.MouseUp += new MouseEventHandler(this.onmouseup);
-				glc.MouseDown += new MouseEventHandler(this.onmousedown);
-				glc.MouseMove += new MouseEventHandler(this.onmousemove);
-				glc.MouseWheel += new MouseEventHandler(this.onmousewheel);
+				glControl.CmdKey += new MyGlControl.KeyDelegate(this.onkeydown);
+				glControl.MouseUp += new MouseEventHandler(this.onmouseup);
+				glControl.MouseDown += new MouseEventHandler(this.onmousedown);
+				glControl.MouseMove += new MouseEventHandler(this.onmousemove);
+				glControl.MouseWheel += new MouseEventHandler(this.onmousewheel);
 				form.Resize += new EventHandler(this.onresize);
 				initKeys();
 				// The GL context must exist before base.Init, which may issue OpenGL calls.
-				glc.InitializeContexts();
+				glControl.InitializeContexts();
 				base.Init();
 				// The form is shown before the resolution switch, so the fullscreen branch changes
 				// the style of an existing window.
