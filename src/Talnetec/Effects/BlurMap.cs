@@ -134,7 +134,7 @@ void main(void)
 
 			// Each of the 16 kernel offsets is scaled by the blur map's red and green channels
 			// times factor; a factor of 0 samples only the centre pixel.
-			shader.SetUniform("factor", (float)radius.Calculate());
+			shader.SetUniform("factor", radius.Calculate());
 			shader.SetUniform("Texture0", 0);
 			texture.Bind(0);
 			shader.SetUniform("Texture1", 1);
